@@ -1,0 +1,175 @@
+using System;
+using GameNetcodeStuff;
+using Unity.Netcode;
+using UnityEngine;
+using HarmonyLib;
+using LCGarriDor.Patchers;
+
+namespace LCGarriDor.Items
+{
+    public class RouterBehaviour : PhysicsProp
+    {
+        private Vector3 previousRelativePos = Vector3.zero;
+        private Vector3 previousPos = Vector3.zero;
+        private Vector3 previousRot = Vector3.zero;
+
+        bool inUse = false;
+        Transform parentTransform = null;
+
+        bool hasChosenNextPos = false;
+        float heldTime = 0;
+        float lastTimeLagged;
+        float nextLagInterval;
+        float nextLagDistance;
+
+        bool wasInside = false;
+        bool wasInShip = false;
+
+        private float GetLagFactor()
+        {
+            return Mathf.Clamp((float)(4.0 - ((double)Time.time - (double)heldTime) / 20.0), 0.5f, 4f);
+        }
+
+        private void ChangeNextLagInterval()
+        {
+            nextLagInterval = UnityEngine.Random.Range(0.25f, GetLagFactor());
+            nextLagDistance = nextLagInterval - UnityEngine.Random.Range(0.1f, GetLagFactor() / 3f);
+            hasChosenNextPos = false;
+        }
+
+        public override void GrabItem()
+        {
+            if (!inUse && IsOwner && playerHeldBy)
+            {
+                inUse = true;
+                previousPos = playerHeldBy.transform.position;
+                previousRot = playerHeldBy.transform.eulerAngles;
+
+                lastTimeLagged = Time.time;
+
+                heldTime = Time.time;
+
+                ChangeNextLagInterval();
+            }
+            base.GrabItem();
+        }
+
+        public override void DiscardItem()
+        {
+            if (inUse && IsOwner && playerHeldBy)
+            {
+                inUse = false;
+                previousPos = Vector3.zero;
+                previousRot = Vector3.zero;
+            }
+            base.DiscardItem();
+        }
+
+        public override void Update()
+        {
+            base.Update();
+            if (!inUse || !IsOwner || !playerHeldBy || !StartOfRound.Instance.shipHasLanded) return;
+            if (!hasChosenNextPos && (Time.time - lastTimeLagged >= nextLagDistance || Time.time - lastTimeLagged >= nextLagInterval))
+            {
+                hasChosenNextPos = true;
+                previousPos = playerHeldBy.transform.position;
+                previousRot = playerHeldBy.transform.eulerAngles;
+
+                wasInside = playerHeldBy.isInsideFactory;
+                wasInShip = playerHeldBy.isInHangarShipRoom;
+
+                parentTransform = playerHeldBy.transform.parent;
+                if (parentTransform) previousRelativePos = parentTransform.InverseTransformPoint(previousPos);
+            }
+
+            if (Time.time - lastTimeLagged < nextLagInterval) return;
+            
+            lastTimeLagged = Time.time;
+            TeleportPlayerServerRpc((int)playerHeldBy.playerClientId, previousPos, wasInside, wasInShip);
+
+            playerHeldBy.transform.eulerAngles = previousRot;
+
+            ChangeNextLagInterval();
+        }
+
+        [ServerRpc(RequireOwnership = false)]
+        public void TeleportPlayerServerRpc(int playerId, Vector3 position, bool inside = true, bool insideShip = false)
+        {
+            NetworkManager networkManager = base.NetworkManager;
+            if (networkManager != null && networkManager.IsListening)
+            {
+                FastBufferWriter bufferWriter;
+                ServerRpcParams serverRpcParams = default(ServerRpcParams);
+
+                if (__rpc_exec_stage != __RpcExecStage.Server && (networkManager.IsClient || networkManager.IsHost))
+                {
+                    bufferWriter = __beginSendServerRpc(2589013798u, serverRpcParams, RpcDelivery.Reliable);
+                    BytePacker.WriteValueBitPacked(bufferWriter, playerId);
+                    bufferWriter.WriteValueSafe(ref position);
+                    bufferWriter.WriteValueSafe(ref inside, default(FastBufferWriter.ForPrimitives));
+                    bufferWriter.WriteValueSafe(ref insideShip, default(FastBufferWriter.ForPrimitives));
+                    __endSendServerRpc(ref bufferWriter, 2589013798u, serverRpcParams, RpcDelivery.Reliable);
+                }
+
+                if (__rpc_exec_stage == __RpcExecStage.Server && (networkManager.IsServer || networkManager.IsHost))
+                {
+                    __rpc_exec_stage = __RpcExecStage.None;
+                    if (playerId < 0 || playerId >= StartOfRound.Instance.allPlayerScripts.Length) return;
+                    Vector3 overridePosition = position;
+                    if (parentTransform) overridePosition = parentTransform.TransformPoint(previousRelativePos);
+                    TeleportPlayerClientRpc(playerId, overridePosition, inside, insideShip);
+                }
+            }
+        }
+
+        [ClientRpc]
+        public void TeleportPlayerClientRpc(int playerId, Vector3 position, bool inside = true, bool insideShip = false)
+        {
+            NetworkManager networkManager = base.NetworkManager;
+            if (networkManager != null && networkManager.IsListening)
+            {
+                FastBufferWriter bufferWriter;
+                ClientRpcParams clientRpcParams = default(ClientRpcParams);
+
+                if (__rpc_exec_stage != __RpcExecStage.Execute && (networkManager.IsServer || networkManager.IsHost))
+                {
+                    bufferWriter = __beginSendClientRpc(1725270293u, clientRpcParams, RpcDelivery.Reliable);
+                    BytePacker.WriteValueBitPacked(bufferWriter, playerId);
+                    bufferWriter.WriteValueSafe(ref position);
+                    bufferWriter.WriteValueSafe(ref inside, default(FastBufferWriter.ForPrimitives));
+                    bufferWriter.WriteValueSafe(ref insideShip, default(FastBufferWriter.ForPrimitives));
+                    __endSendClientRpc(ref bufferWriter, 1725270293u, clientRpcParams, RpcDelivery.Reliable);
+                }
+
+                if (__rpc_exec_stage == __RpcExecStage.Execute && (networkManager.IsClient || networkManager.IsHost))
+                {
+                    __rpc_exec_stage = __RpcExecStage.None;
+                    if (playerId < 0 || playerId >= StartOfRound.Instance.allPlayerScripts.Length) return;
+                    PlayerControllerB playerControllerB = StartOfRound.Instance.allPlayerScripts[playerId];
+
+                    playerControllerB.StopSinkingServerRpc();
+                    if (playerControllerB.currentTriggerInAnimationWith)
+                    {
+                        playerControllerB.currentTriggerInAnimationWith.CancelAnimationExternally();
+                    }
+
+                    playerControllerB.inSpecialInteractAnimation = false;
+                    playerControllerB.isClimbingLadder = false;
+                    playerControllerB.isInHangarShipRoom = insideShip;
+                    playerControllerB.isInsideFactory = inside;
+
+                    playerControllerB.averageVelocity = 0f;
+                    playerControllerB.velocityLastFrame = Vector3.zero;
+
+                    playerControllerB.TeleportPlayer(position);
+
+                    if (!FindObjectOfType<AudioReverbPresets>()) return;
+                    if (playerControllerB.isInsideFactory)
+                        FindObjectOfType<AudioReverbPresets>().audioPresets[2].ChangeAudioReverbForPlayer(playerControllerB);
+                    else
+                        FindObjectOfType<AudioReverbPresets>().audioPresets[3].ChangeAudioReverbForPlayer(playerControllerB);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using HarmonyLib;
+using LCGarriDor.AssetLoader;
+using UnityEngine;
+using UnityEngine.Video;
+
+namespace LCGarriDor.Patchers
+{
+    [HarmonyPatch(typeof(TVScript))]
+    internal class PatchTV
+    {
+        /// <summary>
+        /// Static guard: the clips are appended once per process, on the first TV Update, and never
+        /// again.
+        /// </summary>
+        private static bool _hasPatched;
+
+        [HarmonyPatch("Update")]
+        [HarmonyPrefix]
+        public static void PatchUpdate(TVScript __instance)
+        {
+            if (_hasPatched) return;
+            _hasPatched = true;
+
+            // Both arrays grow by one and the new entry goes last, so each audio clip keeps the
+            // same index as its video clip.
+            AudioClip[] newTCA = new AudioClip[__instance.tvAudioClips.Length + 1];
+            VideoClip[] newTCC = new VideoClip[__instance.tvClips.Length + 1];
+
+            for (int i = 0; i < __instance.tvAudioClips.Length; ++i)
+                newTCA[i] = __instance.tvAudioClips[i];
+
+            for (int i = 0; i < __instance.tvClips.Length; ++i)
+                newTCC[i] = __instance.tvClips[i];
+
+            newTCA[newTCA.Length - 1] = Assets.TintinAudio;
+            newTCC[newTCC.Length - 1] = Assets.TintinClip;
+
+            __instance.tvAudioClips = newTCA;
+            __instance.tvClips = newTCC;
+        }
+    }
+}

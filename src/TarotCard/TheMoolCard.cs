@@ -1,0 +1,103 @@
+using GameNetcodeStuff;
+using LCGarriDor.AssetLoader;
+using LCGarriDor.Utils;
+using LCTarrotCard.Cards;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace LCGarriDor.TarotCard
+{
+    /// <summary>
+    /// Tarot card that spawns an oyster scrap item at the drawing player's position instead of
+    /// applying a status effect.
+    /// </summary>
+    public class TheMoolCard : Card
+    {
+        public TheMoolCard(GameObject cardPrefab, AudioSource audioSource) : base(cardPrefab, audioSource)
+        {
+        }
+
+        public override Material GetCardMaterial()
+        {
+            return Assets.TheMoolMat;
+        }
+        public override Material GetCardBurn()
+        {
+            return LCTarrotCard.Ressource.Assets.Materials.BurnAqua;
+        }
+
+        public override string ExecuteEffect(PlayerControllerB playerWhoDrew)
+        {
+            // Parented to the transform the item helper picks for this player, so the item lands
+            // in the same space the player stands in.
+            GameObject item = UnityEngine.Object.Instantiate<GameObject>(Assets.OysterItem.spawnPrefab, playerWhoDrew.transform.position, Quaternion.identity, Miscs.GetParentTransformForItem(playerWhoDrew));
+            GrabbableObject component = item.GetComponent<GrabbableObject>();
+            component.transform.rotation = Quaternion.Euler(component.itemProperties.restingRotation);
+            // Zero fall time makes FallToGround restart the drop from the spawn point.
+            component.fallTime = 0;
+            // Unity's integer Range excludes the upper bound, so the value is 20 to 59.
+            int randomScrap = UnityEngine.Random.Range(20, 60);
+            component.scrapValue = randomScrap;
+            // Spawn must run before the client RPC, or clients receive a reference to a network
+            // object they do not have yet.
+            item.GetComponent<NetworkObject>().Spawn();
+            component.FallToGround(false, true, default(Vector3));
+            // Clients do not get scrapValue from Spawn, so the value and position are sent again
+            // here.
+            Networker.Instance.FinishItemSpawningClientRpc(component.GetComponent<NetworkObject>(), randomScrap, playerWhoDrew.transform.position);
+            return "J'ai eu : "+GetCardName();
+        }
+
+        public override string GetCardName()
+        {
+            return "The Mool";
+        }
+
+        public override System.Collections.IEnumerator CardPullingCoroutine()
+        {
+            // Range with an int count excludes the count, so every pull clip can be picked and
+            // none is out of range.
+            this.cardAudio.PlayOneShot(LCTarrotCard.Ressource.Assets.PullCardClips[UnityEngine.Random.Range(0, LCTarrotCard.Ressource.Assets.PullCardClips.Count)]);
+
+            yield return new WaitForSeconds(1.5f);
+
+            this.cardAudio.Stop();
+
+            yield return new WaitForSeconds(0.7f);
+
+            this.cardAudio.PlayOneShot(Assets.TheMoolClip);
+            var cardRenderer = cardPrefab.GetComponent<Renderer>();
+            var initMat0 = cardRenderer.materials[0];
+            var initMat1 = cardRenderer.materials[1];
+            var initMat2 = cardRenderer.materials[2];
+            float burnA = 0;
+            // Blends all three material slots toward the burn material over 0.3 seconds of frame
+            // time.
+            while (burnA < 0.3f)
+            {
+                cardRenderer.materials[0].Lerp(initMat0, GetCardBurn(), burnA / 0.3f);
+                cardRenderer.materials[1].Lerp(initMat1, GetCardBurn(), burnA / 0.3f);
+                cardRenderer.materials[2].Lerp(initMat2, GetCardBurn(), burnA / 0.3f);
+                burnA += UnityEngine.Time.deltaTime;
+                yield return null;
+            }
+            yield return new WaitForSeconds(0.2f);
+
+            Vector3 initScale = cardPrefab.transform.localScale;
+
+            float a_delta = 0;
+            while (a_delta < 0.3f)
+            {
+                // The scale shrinks by the control curve over 0.3 seconds; the loop can end just
+                // short of 1, so the scale is set to zero after it.
+                cardPrefab.transform.localScale = initScale * (1 - Card.ControlCurve.Evaluate(a_delta / 0.3f));
+                a_delta += UnityEngine.Time.deltaTime;
+                yield return null;
+            }
+            cardPrefab.transform.localScale = Vector3.zero;
+        }
+    }
+}
