@@ -1,6 +1,5 @@
 using HarmonyLib;
 using Unity.Netcode;
-using LCGarriDor.Entities;
 using LCGarriDor.Items;
 
 namespace LCGarriDor.AssetLoader;
@@ -27,7 +26,7 @@ internal class NetworkPatcher
         networkManager.AddNetworkPrefab(Assets.Sausage.spawnPrefab);
         networkManager.AddNetworkPrefab(Assets.PCEvderel.spawnPrefab);
         networkManager.AddNetworkPrefab(Assets.SausageTicket.spawnPrefab);
-        networkManager.AddNetworkPrefab(Assets.MicroKaquite.spawnPrefab);
+        networkManager.AddNetworkPrefab(Assets.MicroLorrabex.spawnPrefab);
         networkManager.AddNetworkPrefab(Assets.LeftHeadsetItem.spawnPrefab);
         networkManager.AddNetworkPrefab(Assets.RightHeadsetItem.spawnPrefab);
         networkManager.AddNetworkPrefab(Assets.HandItem.spawnPrefab);

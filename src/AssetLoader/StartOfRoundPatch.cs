@@ -1,4 +1,3 @@
-using LCGarriDor.Entities;
 using HarmonyLib;
 using UnityEngine;
 using System;
@@ -91,6 +90,7 @@ internal class StartOfRoundPatch
             Assets.RouterRarity.ApplySpawnRarity(selectableLevel);
             Assets.RavcamRarity.ApplySpawnRarity(selectableLevel);
             Assets.TelephoneRarity.ApplySpawnRarity(selectableLevel);
+            Assets.LieDetectorRarity.ApplySpawnRarity(selectableLevel);
             Assets.VacuumRarity.ApplySpawnRarity(selectableLevel);
             Assets.CheeseRarity.ApplySpawnRarity(selectableLevel);
             Assets.FluteRarity.ApplySpawnRarity(selectableLevel);
@@ -109,7 +109,7 @@ internal class StartOfRoundPatch
         RegisterItem(Assets.Sausage, __instance);
         RegisterItem(Assets.PCEvderel, __instance);
         RegisterItem(Assets.SausageTicket, __instance);
-        RegisterItem(Assets.MicroKaquite, __instance);
+        RegisterItem(Assets.MicroLorrabex, __instance);
         RegisterItem(Assets.LeftHeadsetItem, __instance);
         RegisterItem(Assets.RightHeadsetItem, __instance);
         RegisterItem(Assets.HandItem, __instance);

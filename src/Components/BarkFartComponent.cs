@@ -1,4 +1,3 @@
-using LCGarriDor.Extensions;
 using LCGarriDor.Utils;
 using System.Collections;
 using UnityEngine;

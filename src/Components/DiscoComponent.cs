@@ -1,5 +1,4 @@
 using LCGarriDor.AssetLoader;
-using LCGarriDor.Extensions;
 using LCGarriDor.Patchers;
 using System.Linq;
 using UnityEngine;

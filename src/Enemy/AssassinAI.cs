@@ -1,6 +1,5 @@
 using DunGen;
 using GameNetcodeStuff;
-using LCGarriDor.Extensions;
 using UnityEngine;
 
 namespace LCGarriDor.Enemy;

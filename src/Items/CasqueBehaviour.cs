@@ -98,7 +98,7 @@ namespace LCGarriDor.Items
 
         public void PlaySoundLocal(int soundId)
         {
-            itemAudio.PlayOneShot(Assets.KaquiteClips[soundId]);
+            itemAudio.PlayOneShot(Assets.LorrabexClips[soundId]);
         }
 
         // If grab == false, check if there are any other Casque's in the player's inventory, excluding this item. For example, if a player grabs an item, checks should be done without including the item again.
@@ -155,8 +155,8 @@ namespace LCGarriDor.Items
             // Make noise with a radius of 25 units around the item
             RoundManager.Instance.PlayAudibleNoise(this.transform.position, 25, 0.9f);
 
-            // Assets.KaquiteClips must not be empty or the client index lookup fails.
-            int index = Random.Range(0, Assets.KaquiteClips.Count); // Pick a random sample
+            // Assets.LorrabexClips must not be empty or the client index lookup fails.
+            int index = Random.Range(0, Assets.LorrabexClips.Count); // Pick a random sample
             // Play the sample locally and notify other players
             if (!IsHost) PlaySoundLocal(index);
             PlaySoundClientRpc(index);

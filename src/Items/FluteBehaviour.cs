@@ -1,7 +1,6 @@
 using System;
 using BepInEx.Configuration;
 using GameNetcodeStuff;
-using LCGarriDor.Behaviours;
 using Unity.Netcode;
 using UnityEngine;
 

@@ -171,5 +171,38 @@ namespace LCGarriDor.Items
                 }
             }
         }
+
+        [RuntimeInitializeOnLoadMethod]
+        internal static void InitializeRPCS_RouterBehaviour()
+        {
+            NetworkManager.__rpc_func_table[2589013798u] = __rpc_handler_2589013798;
+            NetworkManager.__rpc_func_table[1725270293u] = __rpc_handler_1725270293;
+        }
+
+        private static void __rpc_handler_2589013798(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
+            reader.ReadValueSafe(out Vector3 position);
+            reader.ReadValueSafe(out bool inside, default(FastBufferWriter.ForPrimitives));
+            reader.ReadValueSafe(out bool insideShip, default(FastBufferWriter.ForPrimitives));
+            target.__rpc_exec_stage = __RpcExecStage.Server;
+            ((RouterBehaviour)target).TeleportPlayerServerRpc(playerId, position, inside, insideShip);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_1725270293(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
+            reader.ReadValueSafe(out Vector3 position);
+            reader.ReadValueSafe(out bool inside, default(FastBufferWriter.ForPrimitives));
+            reader.ReadValueSafe(out bool insideShip, default(FastBufferWriter.ForPrimitives));
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((RouterBehaviour)target).TeleportPlayerClientRpc(playerId, position, inside, insideShip);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
     }
 }

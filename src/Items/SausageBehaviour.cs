@@ -92,5 +92,30 @@ namespace LCGarriDor.Items
             enabled = false;
             DestroyObjectInHand(playerHeldBy);
         }
+
+        [RuntimeInitializeOnLoadMethod]
+        internal static void InitializeRPCS_SausageBehaviour()
+        {
+            NetworkManager.__rpc_func_table[1144366676u] = __rpc_handler_1144366676;
+            NetworkManager.__rpc_func_table[3396988321u] = __rpc_handler_3396988321;
+        }
+
+        private static void __rpc_handler_1144366676(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            target.__rpc_exec_stage = __RpcExecStage.Server;
+            ((SausageBehaviour)target).UseItemServerRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_3396988321(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((SausageBehaviour)target).UseItemClientRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
     }
 }

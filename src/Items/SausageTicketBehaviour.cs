@@ -86,5 +86,30 @@ namespace LCGarriDor.Items
                 }
             }
         }
+
+        [RuntimeInitializeOnLoadMethod]
+        internal static void InitializeRPCS_SausageTicketBehaviour()
+        {
+            NetworkManager.__rpc_func_table[3326348728u] = __rpc_handler_3326348728;
+            NetworkManager.__rpc_func_table[1955070242u] = __rpc_handler_1955070242;
+        }
+
+        private static void __rpc_handler_3326348728(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            target.__rpc_exec_stage = __RpcExecStage.Server;
+            ((SausageTicketBehaviour)target).ActivateServerRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_1955070242(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((SausageTicketBehaviour)target).ActivateClientRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
     }
 }

@@ -176,5 +176,51 @@ namespace LCGarriDor.Items
                 }
             }
         }
+
+        [RuntimeInitializeOnLoadMethod]
+        internal static void InitializeRPCS_ScreenBehaviour()
+        {
+            NetworkManager.__rpc_func_table[2228565840u] = __rpc_handler_2228565840;
+            NetworkManager.__rpc_func_table[1973350668u] = __rpc_handler_1973350668;
+            NetworkManager.__rpc_func_table[3169674148u] = __rpc_handler_3169674148;
+        }
+
+        private static void __rpc_handler_2228565840(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            if (rpcParams.Server.Receive.SenderClientId != target.OwnerClientId)
+            {
+                if (networkManager.LogLevel <= LogLevel.Normal) Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
+                return;
+            }
+            target.__rpc_exec_stage = __RpcExecStage.Server;
+            ((ScreenBehaviour)target).UseItemServerRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_1973350668(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            ByteUnpacker.ReadValueBitPacked(reader, out int clipIndex);
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((ScreenBehaviour)target).UseItemClientRpc(clipIndex);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_3169674148(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if (networkManager == null || !networkManager.IsListening) return;
+            if (rpcParams.Server.Receive.SenderClientId != target.OwnerClientId)
+            {
+                if (networkManager.LogLevel <= LogLevel.Normal) Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
+                return;
+            }
+            target.__rpc_exec_stage = __RpcExecStage.Server;
+            ((ScreenBehaviour)target).MakeNoiseServerRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
     }
 }

@@ -1,0 +1,16 @@
+// Stand-in for the host game's CauseOfDeath enum: the causes the plug-in names, Unknown as the
+// default and Bludgeoning for weapon hits.
+public enum CauseOfDeath
+{
+    Unknown,
+    Bludgeoning,
+    Gravity,
+    Blast,
+    Mauling,
+    Abandoned,
+    Electrocution,
+    Kicking,
+    Burning,
+    Fan,
+    Inertia,
+}

@@ -1,0 +1,10 @@
+// Stand-in for the host game's ScanNodeProperties: what the scanner shows for an object.
+using UnityEngine;
+
+public class ScanNodeProperties : MonoBehaviour
+{
+    public string headerText;
+    public string subText;
+    public int scrapValue;
+    public int nodeType;
+}
