@@ -124,7 +124,7 @@ public static partial class HostSession
         round.hangarDoorsClosed = false;
     }
 
-    /// <summary>Back to orbit: the scrap left on the moon is gone, the next seed is taken.</summary>
+    /// <summary>Back to orbit: the scrap left on the moon is gone, the dead are revived, the next seed is taken.</summary>
     public static void Leave()
     {
         var round = StartOfRound.Instance;
@@ -134,6 +134,7 @@ public static partial class HostSession
         RoundManager.Instance.DespawnLooseScrap();
         round.inShipPhase = true;
         round.shipIsLeaving = false;
+        round.ReviveDeadPlayers();
         round.randomMapSeed++;
     }
 

@@ -47,6 +47,25 @@ public class StartOfRound : NetworkBehaviour
         if (currentLevel == null && currentLevelID < levels.Length) currentLevel = levels[currentLevelID];
     }
 
+    /// <summary>At the end of a round the dead come back in the ship, at full health.</summary>
+    public void ReviveDeadPlayers()
+    {
+        for (var i = 0; i < allPlayerScripts.Length; i++)
+        {
+            var player = allPlayerScripts[i];
+            if (!player.isPlayerDead) continue;
+            if (player.deadBody != null) Destroy(player.deadBody.gameObject);
+            player.isPlayerDead = false;
+            player.isPlayerControlled = true;
+            player.health = 100;
+            player.MakeCriticallyInjured(false);
+            player.isInsideFactory = false;
+            player.isInElevator = player.isInHangarShipRoom = true;
+            player.TeleportPlayer(elevatorTransform.TransformPoint(new Vector3(i * 5f, 0f, 0f)));
+            if (player == localPlayerController && HUDManager.Instance != null) HUDManager.Instance.UpdateHealthUI(100, false);
+        }
+    }
+
     private void OnDestroy()
     {
         if (Instance == this) Instance = null;

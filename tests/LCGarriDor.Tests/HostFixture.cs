@@ -22,3 +22,40 @@ public sealed class HostFixture
 
 [CollectionDefinition("Host")]
 public class HostCollection : ICollectionFixture<HostFixture> { }
+
+/// <summary>
+/// A test in the one host session: each starts on a freshly landed moon (Offense by default), with
+/// the dead revived and every player's hands empty.
+/// </summary>
+[Collection("Host")]
+public abstract class HostTest
+{
+    protected static GameNetcodeStuff.PlayerControllerB Local => HostSession.LocalPlayer;
+
+    protected HostTest(int levelId = 8)
+    {
+        foreach (var player in HostSession.Players)
+        {
+            for (var i = 0; i < player.ItemSlots.Length; i++)
+            {
+                if (player.ItemSlots[i] != null) UnityEngine.Object.Destroy(player.ItemSlots[i].gameObject);
+                player.ItemSlots[i] = null;
+            }
+            player.currentlyHeldObjectServer = null;
+            player.isHoldingObject = false;
+        }
+        HostSession.Leave();
+        HostSession.Land(levelId);
+        UnityEngine.EngineLoop.Step();
+    }
+
+    /// <summary>Spawns one of the plug-in's items a little in front of the player and puts it in his hand.</summary>
+    protected static T Held<T>(Item item, GameNetcodeStuff.PlayerControllerB player = null) where T : GrabbableObject
+    {
+        player ??= Local;
+        var spawned = (T)HostSession.SpawnItem(item, player.transform.position + player.transform.forward);
+        UnityEngine.EngineLoop.Step();
+        HostSession.Grab(player, spawned);
+        return spawned;
+    }
+}
