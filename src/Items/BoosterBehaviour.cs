@@ -103,7 +103,7 @@ public class BoosterBehaviour : GrabbableObject
     public void ActivateBoosterClientRpc(bool activate)
     {
         active = activate;
-        playerHeldBy.disablingJetpackControls = !active;
+        if (playerHeldBy != null) playerHeldBy.disablingJetpackControls = !active;
         if (!active)
         {
             audioSource.Stop();

@@ -134,8 +134,9 @@ namespace GameNetcodeStuff
             health = 0;
             this.causeOfDeath = causeOfDeath;
             performingEmote = false;
-            jetpackControls = false;
+            // As in the game, the held items are dropped before the jetpack controls are let go.
             DropAllHeldItems();
+            jetpackControls = false;
             if (spawnBody)
             {
                 var body = new GameObject($"{playerUsername} body");

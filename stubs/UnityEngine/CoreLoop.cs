@@ -10,11 +10,13 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; internal set; }
+        // Kept in double so that long runs of small steps do not drift.
+        internal static double exactTime, exactRealtime;
+        public static float time => (float)exactTime;
         public static float deltaTime { get; internal set; } = 0.02f;
         public static float unscaledDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float realtimeSinceStartup { get; internal set; }
+        public static float realtimeSinceStartup => (float)exactRealtime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
@@ -214,8 +216,8 @@ namespace UnityEngine
         public static void Step(float dt = 0.02f)
         {
             Time.deltaTime = dt;
-            Time.time += dt;
-            Time.realtimeSinceStartup += dt;
+            Time.exactTime += dt;
+            Time.exactRealtime += dt;
             Time.frameCount++;
 
             var behaviours = Active().ToList();
