@@ -4,7 +4,6 @@
 // takes it) writes to and reads from the same bytes and position.
 using System;
 using System.Runtime.InteropServices;
-using System.Text;
 using UnityEngine;
 
 namespace Unity.Netcode
@@ -84,15 +83,6 @@ namespace Unity.Netcode
         public void WriteValueSafe(in NetworkObjectReference value, ForNetworkSerializable unused = default) =>
             WriteValueSafe(value.NetworkObjectId);
 
-        // Length (uint) then the characters, one byte each or UTF-16.
-        public void WriteValueSafe(string s, bool oneByteChars = false)
-        {
-            s ??= "";
-            WriteValueSafe((uint)s.Length);
-            if (oneByteChars) foreach (var c in s) WriteValueSafe((byte)c);
-            else _buffer.Write(MemoryMarshal.AsBytes(s.AsSpan()));
-        }
-
         internal void WriteByte(byte b) => WriteValueSafe(b);
     }
 
@@ -135,18 +125,6 @@ namespace Unity.Netcode
         {
             ReadValueSafe(out ulong id);
             value = new NetworkObjectReference { NetworkObjectId = id };
-        }
-
-        public void ReadValueSafe(out string s, bool oneByteChars = false)
-        {
-            ReadValueSafe(out uint length);
-            if (oneByteChars)
-            {
-                var sb = new StringBuilder((int)length);
-                foreach (var b in _buffer.Read((int)length)) sb.Append((char)b);
-                s = sb.ToString();
-            }
-            else s = new string(MemoryMarshal.Cast<byte, char>(_buffer.Read((int)length * 2)).ToArray());
         }
 
         internal byte ReadByte()

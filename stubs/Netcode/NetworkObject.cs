@@ -77,8 +77,6 @@ namespace Unity.Netcode
             _ownerClientId = newOwnerClientId;
         }
 
-        public void RemoveOwnership() => ChangeOwnership(NetworkManager.ServerClientId);
-
         private void TakeDown(NetworkManager manager)
         {
             _isSpawned = false;

@@ -64,19 +64,8 @@ namespace UnityEngine
 
         public Object LoadAsset(string name, Type type)
         {
-            if (destroyed) { Debug.LogError("The AssetBundle has been unloaded."); return null; }
             var asset = name == null ? null : Get(name);
             return asset != null && type.IsInstanceOfType(asset) ? asset : null;
-        }
-
-        public bool Contains(string name) => _entries.ContainsKey(name);
-        public string[] GetAllAssetNames() => _entries.Keys.ToArray();
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects) foreach (var asset in _loaded.Values) DestroyImmediate(asset);
-            _loaded.Clear();
-            DestroyImmediate(this);
         }
 
         private void Error(string message) => Debug.LogError($"AssetBundle {name}: {message}");

@@ -16,7 +16,6 @@ namespace UnityEngine
         internal AudioClip() { }
 
         public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
     }
 
     /// <summary>One sound heard: which source played which clip, where, when and how loud.</summary>
@@ -49,25 +48,12 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode { get; set; }
 
         [NonSerialized] private AudioClip _playing;
-        [NonSerialized] private float _startedAt, _offset;
-        [NonSerialized] private bool _paused;
+        [NonSerialized] private float _startedAt;
         [NonSerialized] private readonly List<(AudioClip clip, float end)> _oneShots = new();
 
-        private bool ClipSounding => _playing != null && !_paused && (loop || Time.time - _startedAt < _playing.length);
+        private bool ClipSounding => _playing != null && (loop || Time.time - _startedAt < _playing.length);
 
         public bool isPlaying => isActiveAndEnabled && (ClipSounding || _oneShots.Exists(s => s.end > Time.time));
-
-        /// <summary>Seconds into the clip; while paused or stopped, where the next Play starts.</summary>
-        public float time
-        {
-            get
-            {
-                if (_playing == null || _paused) return _offset;
-                var t = Time.time - _startedAt;
-                return loop && _playing.length > 0f ? t % _playing.length : Mathf.Min(t, _playing.length);
-            }
-            set { if (_playing != null && !_paused) _startedAt = Time.time - value; else _offset = value; }
-        }
 
         private bool CanPlay(AudioClip c, string what)
         {
@@ -81,9 +67,7 @@ namespace UnityEngine
         {
             if (!CanPlay(clip, "Play")) return;
             _playing = clip;
-            _paused = false;
-            _startedAt = Time.time - _offset;
-            _offset = 0f;
+            _startedAt = Time.time;
             Record(clip, volume, false);
         }
 
@@ -98,16 +82,7 @@ namespace UnityEngine
         public void Stop()
         {
             _playing = null;
-            _paused = false;
-            _offset = 0f;
             _oneShots.Clear();
-        }
-
-        public void Pause()
-        {
-            if (!ClipSounding) return;
-            _offset = time;
-            _paused = true;
         }
 
         private void OnDisable() => Stop();

@@ -9,8 +9,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         private static int _nextId;
@@ -24,8 +22,6 @@ namespace UnityEngine
             set { if (this is Component c && c.gameObject is GameObject go) go.name = value; else _name = value ?? ""; }
         }
 
-        public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => instanceId;
 
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static implicit operator bool(Object o) => !IsNull(o);
@@ -149,7 +145,6 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
         public static Object[] FindObjectsOfType(Type type)
@@ -174,7 +169,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
         public GameObject gameObject => this;
 
         public GameObject() : this("New Game Object") { }
@@ -267,7 +261,7 @@ namespace UnityEngine
 
         internal GameObject CloneShell(Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(name, false) { layer = layer, tag = tag, _activeSelf = _activeSelf };
+            var copy = new GameObject(name, false) { layer = layer, _activeSelf = _activeSelf };
             map[this] = copy;
             map[transform] = copy.transform;
             copy.transform.localPosition = transform.localPosition;
@@ -333,10 +327,6 @@ namespace UnityEngine
             return default;
         }
 
-        public bool CompareTag(string value) => tag == value;
-
-        public static GameObject Find(string name) =>
-            EngineLoop.AllLiveGameObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
     }
 
     public class Component : Object
@@ -347,7 +337,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get => _gameObject; internal set => _gameObject = value; }
         public Transform transform => _gameObject?.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
         internal void Wake()
         {
@@ -366,7 +355,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public bool CompareTag(string value) => gameObject.CompareTag(value);
     }
 
     public class Behaviour : Component
@@ -400,7 +388,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(c => c.owner == this && c.root == routine);
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(c => c == routine);
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(c => c.owner == this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

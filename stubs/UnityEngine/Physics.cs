@@ -10,25 +10,6 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-    public struct LayerMask
-    {
-        private static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-
-        public int value { get; set; }
-        public static implicit operator int(LayerMask mask) => mask.value;
-        public static implicit operator LayerMask(int value) => new() { value = value };
-        public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(Names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
-        public static int GetMask(params string[] layerNames) =>
-            layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
-    }
-
-    public sealed class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-    }
-
     public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
@@ -77,17 +58,6 @@ namespace UnityEngine
             distance = tMin;
             return true;
         }
-    }
-
-    public sealed class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        internal override bool Contains(Vector3 p, float pad) => (p - WorldCenter(center)).magnitude <= radius + pad;
-
-        internal override bool Cast(Vector3 origin, Vector3 dir, float pad, out float distance, out Vector3 normal) =>
-            Physics.RaySphere(origin, dir, WorldCenter(center), radius + pad, out distance, out normal);
     }
 
     public sealed class CapsuleCollider : Collider
@@ -154,7 +124,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         internal static bool RaySphere(Vector3 origin, Vector3 dir, Vector3 c, float r, out float distance, out Vector3 normal)
         {
@@ -181,7 +150,7 @@ namespace UnityEngine
 
         private static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
         {
-            var triggers = q == QueryTriggerInteraction.Collide || q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
+            var triggers = q != QueryTriggerInteraction.Ignore;
             return EngineLoop.AllLiveGameObjects
                 .Where(g => g.activeInHierarchy && (layerMask >> g.layer & 1) != 0)
                 .SelectMany(g => g.GetComponents<Collider>())

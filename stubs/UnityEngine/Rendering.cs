@@ -4,34 +4,19 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public sealed class Shader : Object
-    {
-        internal Shader() { }
-    }
-
     public class Material : Object
     {
-        public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
-        public Texture mainTexture { get; set; }
 
         internal Material() { }
-        public Material(Shader shader) => this.shader = shader;
 
         public Material(Material source)
         {
             name = source.name;
-            CopyPropertiesFromMaterial(source);
+            color = source.color;
         }
 
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            shader = mat.shader;
-            color = mat.color;
-            mainTexture = mat.mainTexture;
-        }
-
-        /// <summary>Sets the colour between start's and end's by t (clamped); textures stay.</summary>
+        /// <summary>Sets the colour between start's and end's by t (clamped).</summary>
         public void Lerp(Material start, Material end, float t) => color = Color.Lerp(start.color, end.color, t);
     }
 
@@ -44,7 +29,7 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public int depth { get; set; }
-        private bool _created;
+        internal bool released;
 
         public RenderTexture(int width, int height, int depth)
         {
@@ -53,9 +38,7 @@ namespace UnityEngine
             this.depth = depth;
         }
 
-        public bool Create() => _created = true;
-        public bool IsCreated() => _created;
-        public void Release() => _created = false;
+        public void Release() => released = true;
     }
 
     /// <summary>One material array: materials and sharedMaterials are the same slots here; the getters
@@ -79,26 +62,18 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public sealed class Light : Behaviour
-    {
-        public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
-    }
+    public sealed class Light : Behaviour { }
 
     public sealed class Camera : Behaviour
     {
         public RenderTexture targetTexture { get; set; }
-        public float fieldOfView { get; set; } = 60f;
-        public int cullingMask { get; set; } = -1;
     }
 
-    /// <summary>Holds its parameters (bools, ints, floats, triggers) by name hash; plays nothing.</summary>
+    /// <summary>Holds its parameters (bools, ints) by name hash; plays nothing.</summary>
     public sealed class Animator : Behaviour
     {
         private struct Param { public int hash; public float value; }
         private List<Param> _params = new();
-
-        public float speed { get; set; } = 1f;
 
         public static int StringToHash(string name)
         {
@@ -127,14 +102,5 @@ namespace UnityEngine
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
         public int GetInteger(int id) => (int)Get(id);
         public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public void SetFloat(int id, float value) => Set(id, value);
-        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
-        public float GetFloat(int id) => Get(id);
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-        /// <summary>A trigger is a bool that stays set until reset; GetBool reads it.</summary>
-        public void SetTrigger(int id) => SetBool(id, true);
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => SetBool(id, false);
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
     }
 }

@@ -30,9 +30,8 @@ namespace UnityEngine.Video
 
         private VideoClip _clip;
         private readonly List<AudioSource> _audioTargets = new();
-        public bool isLooping { get; set; }
 
-        [NonSerialized] private bool _playing, _paused;
+        [NonSerialized] private bool _playing;
         [NonSerialized] private float _startedAt;
         [NonSerialized] private double _offset;
 
@@ -43,43 +42,28 @@ namespace UnityEngine.Video
             set { if (value != _clip) { Stop(); _clip = value; } }
         }
 
-        public bool isPlaying => isActiveAndEnabled && _playing && !_paused && _clip != null && (isLooping || Time.time - _startedAt < _clip.length);
-        public bool isPaused => _paused;
+        public bool isPlaying => isActiveAndEnabled && _playing && _clip != null && Time.time - _startedAt < _clip.length;
 
+        /// <summary>Seconds into the clip; while stopped, where the next Play starts.</summary>
         public double time
         {
-            get
-            {
-                if (!_playing || _paused || _clip == null) return _offset;
-                double t = Time.time - _startedAt;
-                return isLooping && _clip.length > 0 ? t % _clip.length : Math.Min(t, _clip.length);
-            }
-            set { if (_playing && !_paused) _startedAt = Time.time - (float)value; else _offset = value; }
+            get => _playing && _clip != null ? Math.Min(Time.time - _startedAt, _clip.length) : _offset;
+            set { if (_playing) _startedAt = Time.time - (float)value; else _offset = value; }
         }
 
         public void Play()
         {
             if (_clip == null || !isActiveAndEnabled || isPlaying) return;
-            var resumed = _paused;
             _playing = true;
-            _paused = false;
             _startedAt = Time.time - (float)_offset;
             _offset = 0;
-            if (resumed) return;
             played.Add(_clip);
             PlayedLog.Add(new VideoPlay { player = this, clip = _clip, position = transform.position, time = Time.time });
         }
 
-        public void Pause()
-        {
-            if (!isPlaying) return;
-            _offset = time;
-            _paused = true;
-        }
-
         public void Stop()
         {
-            _playing = _paused = false;
+            _playing = false;
             _offset = 0;
         }
 
@@ -88,8 +72,6 @@ namespace UnityEngine.Video
             while (_audioTargets.Count <= trackIndex) _audioTargets.Add(null);
             _audioTargets[trackIndex] = source;
         }
-
-        public AudioSource GetTargetAudioSource(ushort trackIndex) => trackIndex < _audioTargets.Count ? _audioTargets[trackIndex] : null;
 
         private void OnDisable() => Stop();
     }
