@@ -17,17 +17,6 @@ public class EffectItemTests : HostTest, IDisposable
     private readonly List<EnemyAI> enemies = new();
     private readonly int errors = EngineLoop.Exceptions.Count;
 
-    // Every living player at full health, on his starting spot, looking ahead (+z).
-    public EffectItemTests()
-    {
-        var players = HostSession.Players;
-        for (int i = 0; i < players.Length; i++)
-        {
-            if (!players[i].isPlayerDead) players[i].health = 100;
-            players[i].TeleportPlayer(StartOfRound.Instance.elevatorTransform.TransformPoint(new Vector3(i * 5f, 0f, 0f)), true);
-        }
-    }
-
     // Its plug-in items, enemies and effects on players go with the test; its jobs ran clean.
     public void Dispose()
     {

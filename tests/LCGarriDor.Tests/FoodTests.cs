@@ -20,7 +20,6 @@ public class FoodTests : HostTest, IDisposable
 
     private readonly ItemDropship dropship = Object.FindObjectOfType<ItemDropship>();
     private readonly bool firstOrder;
-    private readonly Vector3 position = Local.transform.position;
     private readonly (float, float) stamina = (Local.sprintMeter, Local.drunknessInertia);
     private readonly int exceptions = EngineLoop.Exceptions.Count;
 
@@ -35,8 +34,6 @@ public class FoodTests : HostTest, IDisposable
             p.movementSpeed = 4.6f;
             foreach (var s in p.GetComponents<StomachacheComponent>()) Object.Destroy(s);
         }
-        Local.health = 100;
-        Local.transform.position = position;
         (Local.sprintMeter, Local.drunknessInertia) = stamina;
         DropshipQueue.Clear();
         dropship.ShipLeave();

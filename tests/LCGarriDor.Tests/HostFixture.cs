@@ -25,7 +25,7 @@ public class HostCollection : ICollectionFixture<HostFixture> { }
 
 /// <summary>
 /// A test in the one host session: each starts on a freshly landed moon (Offense by default), with
-/// the dead revived and every player's hands empty.
+/// the dead revived, every player at full health on his starting spot looking ahead (+z), hands empty.
 /// </summary>
 [Collection("Host")]
 public abstract class HostTest
@@ -46,6 +46,12 @@ public abstract class HostTest
         }
         HostSession.Leave();
         HostSession.Land(levelId);
+        var players = HostSession.Players;
+        for (var i = 0; i < players.Length; i++)
+        {
+            players[i].health = 100;
+            players[i].TeleportPlayer(StartOfRound.Instance.elevatorTransform.TransformPoint(new UnityEngine.Vector3(i * 5f, 0f, 0f)), true);
+        }
         UnityEngine.EngineLoop.Step();
     }
 

@@ -17,11 +17,8 @@ public class SoundItemTests : HostTest, System.IDisposable
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
     private readonly List<Object> spawned = new();
     private readonly int exceptions = Exceptions.Count;
-    private readonly (Vector3 pos, Quaternion rot, int health)[] saved;
-
     public SoundItemTests()
     {
-        saved = Players.Select(p => (p.transform.position, p.transform.rotation, p.health)).ToArray();
         Place(Local, Vector3.zero);
         Place(P1, new Vector3(20f, 0f, 0f));
     }
@@ -31,12 +28,6 @@ public class SoundItemTests : HostTest, System.IDisposable
         foreach (var o in spawned) Object.Destroy(o is Component c && c != null ? c.gameObject : o);
         StartOfRound.Instance.voiceChatModule.IsMuted = false;
         typeof(ScreenBehaviour).GetField("clipPlayingGlobal", Private)!.SetValue(null, false);
-        for (var i = 0; i < saved.Length; i++)
-        {
-            Players[i].TeleportPlayer(saved[i].pos);
-            Players[i].transform.rotation = saved[i].rot;
-            if (!Players[i].isPlayerDead) Players[i].health = saved[i].health;
-        }
         var filter = P1.currentVoiceChatAudioSource.GetComponent<AudioDistortionFilter>();
         if (filter != null) filter.distortionLevel = 0f;
         Step();

@@ -18,7 +18,6 @@ namespace LCGarriDor.Tests;
 public class TarotTests : HostTest, IDisposable
 {
     private readonly int errors = EngineLoop.Exceptions.Count;
-    private readonly Vector3 localPosition = Local.transform.position;
 
     // The effects' components stay on the players (as in the game); each test starts without them.
     public void Dispose()
@@ -34,7 +33,6 @@ public class TarotTests : HostTest, IDisposable
             player.isPlayerControlled = true;
         }
         foreach (var board in Object.FindObjectsOfType<SoundboardOnMapComponent>()) Object.DestroyImmediate(board.gameObject);
-        Local.transform.position = localPosition;
         Local.isInElevator = Local.isInHangarShipRoom = true;
     }
 
