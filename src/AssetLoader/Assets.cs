@@ -177,9 +177,9 @@ internal static class Assets
     public static List<AudioClip> Soundboards = new List<AudioClip>();
 
     /// <summary>
-    /// Loads both bundles and then fills every asset field. A missing heavy bundle only logs and
-    /// sets HasError, so loading continues. A missing plan bundle returns before any asset, item or
-    /// rarity is set, which leaves all fields below null.
+    /// Loads both bundles and then fills every asset field. A missing heavy or plan bundle logs,
+    /// sets HasError and returns before any asset, item or rarity is set, which leaves all fields
+    /// below null.
     /// </summary>
     public static void LoadBundles()
     {
@@ -197,6 +197,8 @@ internal static class Assets
             {
                 ModBase.Instance.logger.LogError("Cannot load heavy assets bundle, bundle is null");
                 ModBase.HasError = true;
+
+                return;
             }
         }
         else ModBase.HasError = true;

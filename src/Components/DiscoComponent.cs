@@ -68,6 +68,9 @@ public class DiscoComponent : MonoBehaviour {
         // Spins at 18 degrees per second, one turn every 20 seconds.
         if(DiscoActive) discoBall.transform.localEulerAngles += new Vector3(0, 18f * Time.deltaTime, 0);
 
+        // The music follows the disco state every frame, before the dance check can return.
+        discoController.SetAudio();
+
 
     
         // Only the local player starts its own emote, since the emote goes through the server RPC.
@@ -85,8 +88,6 @@ public class DiscoComponent : MonoBehaviour {
                 }
             }
         }
-
-        discoController.SetAudio();
     }
 
     /// <summary>

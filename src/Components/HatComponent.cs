@@ -95,6 +95,8 @@ namespace LCGarriDor.Components
             DestroyAndDrop();
             source = null;
             enabled = false;
+            // A fallen hat leaves no HatComponent, so the same head can wear a Chapeau again.
+            Destroy(this);
         }
     }
 }

@@ -359,14 +359,22 @@ public class EffectItemTests : HostTest, IDisposable
     }
 
     [Fact]
-    public void ChapeauFallsOffAsAnItemWorthTheSame_WhenTheShipLeaves()
+    public void ChapeauFallsOffAsAnItemWorthTheSame_WhenTheShipLeaves_AndIsWornAgain()
     {
         var model = Worn(77);
         HostSession.Leave();
         EngineLoop.RunFor(0.5f);
-        Assert.Equal(77, Object.FindObjectsOfType<ChapeauBehaviour>().Single().scrapValue);
-        Assert.False(Hat(Local).enabled);
+        var fallen = Object.FindObjectsOfType<ChapeauBehaviour>().Single();
+        Assert.Equal(77, fallen.scrapValue);
+        Assert.Null(Hat(Local));
         Assert.True(model == null);
+
+        HostSession.Land(8);
+        HostSession.Grab(Local, fallen);
+        HostSession.Use(Local);
+        EngineLoop.RunFor(0.1f);
+        Assert.True(Hat(Local).enabled);
+        Assert.True(fallen == null);
     }
 
     [Fact]

@@ -75,7 +75,8 @@ public class StartTests
         var lines = Logger.History.Skip(before).Select(e => e.Data.ToString()).ToList();
         Assert.Contains("Cannot load heavy assets bundle, bundle is null", lines);
         Assert.DoesNotContain("LCGarriDor correctly loaded", lines);
-        Assert.Contains(lines, l => l.StartsWith("Error in Awake of [Plan d'assassin 2.9.1]"));
+        Assert.DoesNotContain(lines, l => l.StartsWith("Error in Awake"));
+        Assert.All(NetworkManager.__rpc_func_table.Values, h => Assert.Same(typeof(ModBase).Assembly, h.Method.DeclaringType!.Assembly));
         Assert.Equal(patched, Harmony.GetAllPatchedMethods().Sum(m => Harmony.GetPatchInfo(m).Prefixes.Count + Harmony.GetPatchInfo(m).Postfixes.Count));
     }
 

@@ -223,6 +223,16 @@ public class TarotTests : HostTest, IDisposable
     }
 
     [Fact]
+    public void DiscoPlaysItsMusicForADrawerAlreadyDancing()
+    {
+        Local.performingEmote = true;
+        Local.playerBodyAnimator.SetInteger("emoteNumber", 1);
+        Draw<DiscoCard>();
+        EngineLoop.RunFor(1f);
+        Assert.True(Local.GetComponentInChildren<CozyLights>().turnOnAudio.isPlaying);
+    }
+
+    [Fact]
     public void DiscoOfAnotherPlayerHangsItsBallWithoutMakingAnyoneDance()
     {
         var other = HostSession.Players[1];
