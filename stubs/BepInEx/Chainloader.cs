@@ -31,52 +31,26 @@ namespace BepInEx.Bootstrap
                 return started;
             }
 
-            foreach (var stale in PluginInfos.Where(p => p.Value.Instance == null).Select(p => p.Key).ToList())
-                PluginInfos.Remove(stale);
-
             var candidates = new List<PluginInfo>();
             foreach (var path in Directory.GetFiles(folder, "*.dll").OrderBy(p => p, StringComparer.OrdinalIgnoreCase))
             {
                 var assembly = LoadAssembly(path);
                 if (assembly == null) continue;
                 foreach (var type in PluginTypes(assembly))
-                {
-                    var info = PluginInfo.For(type, path);
-                    if (info.Metadata?.GUID == null || info.Metadata.Version == null)
-                    {
-                        Log.LogWarning($"Skipping type [{type.FullName}]: its BepInPlugin has no valid GUID or version");
-                        continue;
-                    }
-                    if (candidates.Any(c => c.Metadata.GUID == info.Metadata.GUID))
-                    {
-                        Log.LogWarning($"Skipping [{info}] in {Path.GetFileName(path)}: a plug-in with GUID {info.Metadata.GUID} was already found");
-                        continue;
-                    }
-                    if (PluginInfos.ContainsKey(info.Metadata.GUID))
-                    {
-                        Log.LogWarning($"Skipping [{info}]: it is already loaded");
-                        continue;
-                    }
-                    candidates.Add(info);
-                }
+                    candidates.Add(PluginInfo.For(type, path));
             }
             Log.LogInfo($"{candidates.Count} plugin{(candidates.Count == 1 ? "" : "s")} to load");
 
             var byGuid = candidates.ToDictionary(c => c.Metadata.GUID);
-            var state = new Dictionary<string, bool?>(); // null: being resolved; true: started; false: left out
+            var state = new Dictionary<string, bool>(); // true: started; false: left out
             foreach (var info in candidates) Resolve(info, byGuid, state, started);
             return started;
         }
 
-        private static bool Resolve(PluginInfo info, Dictionary<string, PluginInfo> byGuid, Dictionary<string, bool?> state, List<PluginInfo> started)
+        private static bool Resolve(PluginInfo info, Dictionary<string, PluginInfo> byGuid, Dictionary<string, bool> state, List<PluginInfo> started)
         {
             var guid = info.Metadata.GUID;
-            if (state.TryGetValue(guid, out var done))
-            {
-                if (done == null) Log.LogError($"Skipping [{info}] because of a circular dependency");
-                return done == true;
-            }
-            state[guid] = null;
+            if (state.TryGetValue(guid, out var done)) return done;
 
             var problems = new List<string>();
             foreach (var dependency in info.Dependencies)
@@ -99,7 +73,6 @@ namespace BepInEx.Bootstrap
                     problems.Add($"{dependency.DependencyGUID} (v{dependency.MinimumVersion} or newer, found v{version})");
             }
 
-            if (state[guid] != null) return state[guid] == true; // settled while resolving a cycle
             if (problems.Count > 0)
             {
                 Log.LogError($"Could not load [{info}] because it has missing dependencies: {string.Join(", ", problems)}");
@@ -128,7 +101,7 @@ namespace BepInEx.Bootstrap
                 // The frame loop catches what Awake throws (as Unity does) and records it; report
                 // it here too, under this plug-in's name, and go on.
                 var before = EngineLoop.Exceptions.Count;
-                info.Instance = (BaseUnityPlugin)ManagerObject.AddComponent(info.Type);
+                ManagerObject.AddComponent(info.Type);
                 foreach (var thrown in EngineLoop.Exceptions.Skip(before).ToList())
                 {
                     Log.LogError($"Error in Awake of [{info}] : {thrown.Message}");

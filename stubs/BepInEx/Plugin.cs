@@ -1,11 +1,10 @@
 // Stand-in for BepInEx's plug-in model (BepInEx): the BepInPlugin and BepInDependency attributes, the
 // PluginInfo the Chainloader keeps for each plug-in, and BaseUnityPlugin, the MonoBehaviour a
-// plug-in derives from (its Info and Logger are ready when its Awake runs).
+// plug-in derives from (its Logger is ready when its Awake runs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using BepInEx.Bootstrap;
 using BepInEx.Logging;
 using UnityEngine;
 
@@ -44,7 +43,6 @@ namespace BepInEx
         public BepInPlugin Metadata { get; internal set; }
         public IEnumerable<BepInDependency> Dependencies { get; internal set; } = Array.Empty<BepInDependency>();
         public string Location { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
         internal Type Type { get; set; }
 
         internal static PluginInfo For(Type type, string location) => new()
@@ -63,13 +61,9 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var metadata = GetType().GetCustomAttribute<BepInPlugin>();
-            Info = metadata != null && Chainloader.PluginInfos.TryGetValue(metadata.GUID, out var info) && info.Type == GetType()
-                ? info
-                : PluginInfo.For(GetType(), GetType().Assembly.Location);
             Logger = Logging.Logger.CreateLogSource(metadata?.Name ?? GetType().Name);
         }
 
-        public PluginInfo Info { get; }
         protected ManualLogSource Logger { get; }
     }
 }

@@ -8,7 +8,7 @@ namespace Dissonance
 {
     public class DissonanceComms : MonoBehaviour
     {
-        [NonSerialized] private readonly VoicePlayerState _local = new("LocalPlayer", true);
+        [NonSerialized] private readonly VoicePlayerState _local = new("LocalPlayer");
 
         public bool IsMuted { get; set; }
 
@@ -24,14 +24,9 @@ namespace Dissonance
 
     public class VoicePlayerState
     {
-        internal VoicePlayerState(string name, bool isLocalPlayer)
-        {
-            Name = name;
-            IsLocalPlayer = isLocalPlayer;
-        }
+        internal VoicePlayerState(string name) => Name = name;
 
         public string Name { get; internal set; }
-        public bool IsLocalPlayer { get; }
         public bool IsSpeaking { get; set; }
         public float Amplitude { get; set; }
     }

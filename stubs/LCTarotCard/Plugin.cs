@@ -5,11 +5,5 @@ using BepInEx;
 namespace LCTarrotCard
 {
     [BepInPlugin("LCTarotCard", "LCTarotCard", "1.2.0")]
-    public class TarotCardPlugin : BaseUnityPlugin
-    {
-        private void Awake()
-        {
-            Logger.LogInfo($"LCTarotCard loaded: {Ressource.Assets.PullCardClips.Count} pull clips, burn material {Ressource.Assets.Materials.BurnAqua.name}");
-        }
-    }
+    public class TarotCardPlugin : BaseUnityPlugin { }
 }

@@ -51,10 +51,6 @@ namespace Unity.Netcode
 
         public FastBufferWriter(int initialSize) => _buffer = new NetBuffer(initialSize);
 
-        public int Length => _buffer.Length;
-        public int Position => _buffer.Position;
-        public bool IsInitialized => _buffer != null;
-
         public byte[] ToArray() => _buffer.Data.AsSpan(0, _buffer.Length).ToArray();
         public void Dispose() { }
 
@@ -72,14 +68,6 @@ namespace Unity.Netcode
             WriteValueSafe(value.z);
         }
 
-        public void WriteValueSafe(in Quaternion value)
-        {
-            WriteValueSafe(value.x);
-            WriteValueSafe(value.y);
-            WriteValueSafe(value.z);
-            WriteValueSafe(value.w);
-        }
-
         public void WriteValueSafe(in NetworkObjectReference value, ForNetworkSerializable unused = default) =>
             WriteValueSafe(value.NetworkObjectId);
 
@@ -91,11 +79,6 @@ namespace Unity.Netcode
         private readonly NetBuffer _buffer;
 
         public FastBufferReader(byte[] buffer) => _buffer = new NetBuffer(buffer ?? Array.Empty<byte>());
-        public FastBufferReader(FastBufferWriter writer) : this(writer.ToArray()) { }
-
-        public int Length => _buffer.Length;
-        public int Position => _buffer.Position;
-        public bool IsInitialized => _buffer != null;
         public void Dispose() { }
 
         public void ReadValueSafe<T>(out T value, FastBufferWriter.ForPrimitives unused = default)
@@ -110,15 +93,6 @@ namespace Unity.Netcode
             ReadValueSafe(out float y);
             ReadValueSafe(out float z);
             value = new Vector3(x, y, z);
-        }
-
-        public void ReadValueSafe(out Quaternion value)
-        {
-            ReadValueSafe(out float x);
-            ReadValueSafe(out float y);
-            ReadValueSafe(out float z);
-            ReadValueSafe(out float w);
-            value = new Quaternion(x, y, z, w);
         }
 
         public void ReadValueSafe(out NetworkObjectReference value, FastBufferWriter.ForNetworkSerializable unused = default)
@@ -138,11 +112,8 @@ namespace Unity.Netcode
     // are zigzag-encoded first so small negative numbers stay short.
     public static class BytePacker
     {
-        public static void WriteValueBitPacked(FastBufferWriter writer, short value) => WriteValueBitPacked(writer, (ushort)((value << 1) ^ (value >> 15)));
-        public static void WriteValueBitPacked(FastBufferWriter writer, ushort value) => WriteValueBitPacked(writer, (ulong)value);
         public static void WriteValueBitPacked(FastBufferWriter writer, int value) => WriteValueBitPacked(writer, (uint)((value << 1) ^ (value >> 31)));
         public static void WriteValueBitPacked(FastBufferWriter writer, uint value) => WriteValueBitPacked(writer, (ulong)value);
-        public static void WriteValueBitPacked(FastBufferWriter writer, long value) => WriteValueBitPacked(writer, (ulong)((value << 1) ^ (value >> 63)));
 
         public static void WriteValueBitPacked(FastBufferWriter writer, ulong value)
         {
@@ -158,18 +129,6 @@ namespace Unity.Netcode
 
     public static class ByteUnpacker
     {
-        public static void ReadValueBitPacked(FastBufferReader reader, out short value)
-        {
-            ReadValueBitPacked(reader, out ushort raw);
-            value = (short)((raw >> 1) ^ -(raw & 1));
-        }
-
-        public static void ReadValueBitPacked(FastBufferReader reader, out ushort value)
-        {
-            ReadValueBitPacked(reader, out ulong raw);
-            value = checked((ushort)raw);
-        }
-
         public static void ReadValueBitPacked(FastBufferReader reader, out int value)
         {
             ReadValueBitPacked(reader, out uint raw);
@@ -180,12 +139,6 @@ namespace Unity.Netcode
         {
             ReadValueBitPacked(reader, out ulong raw);
             value = checked((uint)raw);
-        }
-
-        public static void ReadValueBitPacked(FastBufferReader reader, out long value)
-        {
-            ReadValueBitPacked(reader, out ulong raw);
-            value = (long)(raw >> 1) ^ -(long)(raw & 1);
         }
 
         public static void ReadValueBitPacked(FastBufferReader reader, out ulong value)

@@ -22,7 +22,6 @@ namespace Unity.Netcode
         public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
         public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
         public bool IsSpawned => NetworkObject is NetworkObject o && o != null && o.IsSpawned;
-        public ulong NetworkObjectId => NetworkObject is NetworkObject o && o != null ? o.NetworkObjectId : 0;
         public ulong OwnerClientId => NetworkObject is NetworkObject o && o != null ? o.OwnerClientId : NetworkManager.ServerClientId;
         public bool IsOwner => NetworkManager != null && OwnerClientId == NetworkManager.LocalClientId;
 
@@ -99,7 +98,7 @@ namespace Unity.Netcode
             {
                 // As when a received message fails: logged, and the behaviour is no longer executing.
                 __rpc_exec_stage = __RpcExecStage.None;
-                Debug.LogException(e);
+                EngineLoop.Report(e);
             }
         }
 

@@ -37,7 +37,6 @@ namespace Unity.Netcode
         [System.NonSerialized] private ulong _lastObjectId;
 
         public IReadOnlyList<NetworkPrefab> NetworkPrefabs => _prefabs;
-        public IReadOnlyDictionary<ulong, NetworkObject> SpawnedObjects => spawnedObjects;
 
         private void Awake()
         {

@@ -14,22 +14,18 @@ namespace Unity.Netcode
         [NonSerialized] private ulong _networkObjectId;
         [NonSerialized] private bool _isSpawned;
         [NonSerialized] private ulong _ownerClientId = NetworkManager.ServerClientId;
-        [NonSerialized] private bool _destroyWithScene;
         [NonSerialized] private List<NetworkBehaviour> _behaviours = new();
 
         public ulong NetworkObjectId => _networkObjectId;
         public bool IsSpawned => _isSpawned;
         public ulong OwnerClientId => _ownerClientId;
-        public bool DestroyWithScene => _destroyWithScene;
         public NetworkManager NetworkManager => NetworkManager.Singleton;
 
-        public bool IsOwner => NetworkManager != null && _ownerClientId == NetworkManager.LocalClientId;
+        public void Spawn(bool destroyWithScene = false) => SpawnInternal(NetworkManager.ServerClientId);
 
-        public void Spawn(bool destroyWithScene = false) => SpawnInternal(NetworkManager.ServerClientId, destroyWithScene);
+        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId);
 
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnInternal(clientId, destroyWithScene);
-
-        private void SpawnInternal(ulong ownerClientId, bool destroyWithScene)
+        private void SpawnInternal(ulong ownerClientId)
         {
             var manager = NetworkManager;
             if (manager == null || !manager.IsListening)
@@ -43,7 +39,6 @@ namespace Unity.Netcode
 
             _networkObjectId = manager.NextNetworkObjectId();
             _ownerClientId = ownerClientId;
-            _destroyWithScene = destroyWithScene;
             _isSpawned = true;
             manager.spawnedObjects[_networkObjectId] = this;
 
@@ -52,7 +47,7 @@ namespace Unity.Netcode
             foreach (var behaviour in _behaviours)
             {
                 try { behaviour.OnNetworkSpawn(); }
-                catch (Exception e) { Debug.LogException(e); }
+                catch (Exception e) { EngineLoop.Report(e); }
             }
         }
 
@@ -85,7 +80,7 @@ namespace Unity.Netcode
             foreach (var behaviour in _behaviours)
             {
                 try { behaviour.OnNetworkDespawn(); }
-                catch (Exception e) { Debug.LogException(e); }
+                catch (Exception e) { EngineLoop.Report(e); }
             }
         }
 

@@ -25,10 +25,7 @@ namespace Unity.Netcode
     public delegate void RpcReceiveHandler(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams);
 
     [AttributeUsage(AttributeTargets.Method)]
-    public class RpcAttribute : Attribute
-    {
-        public RpcDelivery Delivery = RpcDelivery.Reliable;
-    }
+    public class RpcAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class ServerRpcAttribute : RpcAttribute
