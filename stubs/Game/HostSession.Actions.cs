@@ -9,7 +9,7 @@ public static partial class HostSession
 {
     internal const string HeadBonePath = "ScavengerModel/metarig/spine/spine.001/spine.002/spine.003/spine.004/spine.004_end";
 
-    // One player: PlayerControllerB on a capsule on layer 3, owned by client index, with its
+    // One player: PlayerControllerB on a box on layer 3, owned by client index, with its
     // camera (rendering into a texture), item holder, jetpack compass, body animator and head bone,
     // movement and item audio, a voice source for every player but the local one, four slots. It
     // starts in the ship, 5 units from the next player.
@@ -19,10 +19,9 @@ public static partial class HostSession
         go.transform.SetParent(parent, false);
         go.transform.localPosition = new Vector3(index * 5f, 0f, 0f);
         var networkObject = go.AddComponent<NetworkObject>();
-        var capsule = go.AddComponent<CapsuleCollider>();
-        capsule.center = new Vector3(0f, 1f, 0f);
-        capsule.radius = 0.4f;
-        capsule.height = 2f;
+        var box = go.AddComponent<BoxCollider>();
+        box.center = new Vector3(0f, 1f, 0f);
+        box.size = new Vector3(0.8f, 2f, 0.8f);
 
         var player = go.AddComponent<PlayerControllerB>();
         player.playerClientId = (ulong)index;

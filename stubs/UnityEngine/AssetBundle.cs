@@ -1,12 +1,12 @@
 // Stand-in for Unity's AssetBundle (UnityEngine.AssetBundleModule). A bundle here is a text file:
 //   #bundle <name> ...                 the first line; a file without it is no bundle (LoadFrom* gives null)
 //   <path>|<Type>[|<body>]             one asset a line, its path exactly as LoadAsset asks for it
-// Type is the simple name of a stand-in type (UnityEngine's first). A GameObject's body is an object,
+// Type is the simple name of a stand-in type. A GameObject's body is an object,
 // any other asset's body a field list:
 //   fields := member=value;member=value...    fields or properties (any access) set by reflection
 //   object := Name[(fields)]{part part ...}   its own fields (GameObject's or its Transform's), then
 //   part   := Type[(fields)] | object         in order its components with their fields and its children
-//   value  := a number, true/false, an enum name or text; x,y,z for a Vector3, r,g,b[,a] for a Color;
+//   value  := a number, true/false, an enum name or text; x,y,z for a Vector3;
 //             for an Object member the path of another asset of the bundle (a,b,... for an array);
 //             for a GameObject member also an object (a prefab of its own). Text holds none of |;(){}.
 // An asset is built on its first LoadAsset and then cached (the same object each time); it is named
@@ -98,10 +98,9 @@ namespace UnityEngine
             if (_types == null)
             {
                 _types = new Dictionary<string, Type>();
-                var all = typeof(AssetBundle).Assembly.GetTypes().Where(t => typeof(Object).IsAssignableFrom(t));
-                foreach (var t in all.OrderBy(t => t.Namespace != null && t.Namespace.StartsWith("UnityEngine") ? 0 : 1))
+                foreach (var t in typeof(AssetBundle).Assembly.GetTypes().Where(t => typeof(Object).IsAssignableFrom(t)))
                 {
-                    if (!_types.ContainsKey(t.Name)) _types[t.Name] = t;
+                    _types[t.Name] = t;
                     _types[t.FullName] = t;
                 }
             }
@@ -167,7 +166,6 @@ namespace UnityEngine
             if (type == typeof(string)) return raw;
             if (type.IsEnum) return Enum.Parse(type, raw);
             if (type == typeof(Vector3)) { var v = Floats(raw, 3); return new Vector3(v[0], v[1], v[2]); }
-            if (type == typeof(Color)) { var v = Floats(raw, 3); return new Color(v[0], v[1], v[2], v.Length > 3 ? v[3] : 1f); }
             if (type.IsArray)
             {
                 var parts = raw.Length == 0 ? new string[0] : raw.Split(',');

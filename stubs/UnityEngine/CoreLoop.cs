@@ -78,7 +78,6 @@ namespace UnityEngine
         internal readonly IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new();
         internal Func<bool> waiting;
-        internal int resumeFrame;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)

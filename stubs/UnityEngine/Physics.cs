@@ -1,7 +1,7 @@
 // Stand-in for Unity's physics queries (UnityEngine.PhysicsModule): colliders as simple world-space
-// shapes (box as an axis-aligned box, sphere, capsule; rotation turns only the centre offset and the
-// capsule's axis, scale is ignored) and the ray, line and sphere casts over the enabled colliders of
-// active scene objects whose layer is in the mask, nearest first.
+// shapes (box as an axis-aligned box; rotation turns only the centre offset, scale is ignored) and
+// the ray, line and sphere casts over the enabled colliders of active scene objects whose layer is
+// in the mask, nearest first.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,93 +60,9 @@ namespace UnityEngine
         }
     }
 
-    public sealed class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        /// <summary>The axis the capsule lies along: 0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction { get; set; } = 1;
-
-        private void Segment(out Vector3 a, out Vector3 b)
-        {
-            var axis = Vector3.zero;
-            axis[direction] = 1f;
-            var half = transform.rotation * axis * Math.Max(0f, height / 2 - radius);
-            var c = WorldCenter(center);
-            a = c - half;
-            b = c + half;
-        }
-
-        internal override bool Contains(Vector3 p, float pad)
-        {
-            Segment(out var a, out var b);
-            return (p - Physics.ClosestOnSegment(a, b, p)).magnitude <= radius + pad;
-        }
-
-        // The ray against the side (a cylinder) and the two end spheres, nearest entry.
-        internal override bool Cast(Vector3 origin, Vector3 dir, float pad, out float distance, out Vector3 normal)
-        {
-            Segment(out var a, out var b);
-            float r = radius + pad, best = float.PositiveInfinity;
-            distance = 0f;
-            normal = Vector3.zero;
-            if (Contains(origin, pad)) return false;
-            var ab = b - a;
-            var len = ab.magnitude;
-            if (len > 1e-6f)
-            {
-                var axis = ab / len;
-                var ao = origin - a;
-                var dPerp = dir - axis * Vector3.Dot(dir, axis);
-                var oPerp = ao - axis * Vector3.Dot(ao, axis);
-                float qa = Vector3.Dot(dPerp, dPerp), qb = 2 * Vector3.Dot(dPerp, oPerp), qc = Vector3.Dot(oPerp, oPerp) - r * r;
-                var disc = qb * qb - 4 * qa * qc;
-                if (qa > 1e-8f && disc >= 0f)
-                {
-                    var t = (-qb - (float)Math.Sqrt(disc)) / (2 * qa);
-                    var along = Vector3.Dot(ao + dir * t, axis);
-                    if (t >= 0f && along >= 0f && along <= len)
-                    {
-                        best = t;
-                        normal = (oPerp + dPerp * t).normalized;
-                    }
-                }
-            }
-            foreach (var end in new[] { a, b })
-                if (Physics.RaySphere(origin, dir, end, r, out var t, out var n) && t < best) { best = t; normal = n; }
-            if (float.IsPositiveInfinity(best)) return false;
-            distance = best;
-            return true;
-        }
-    }
-
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-
-        internal static bool RaySphere(Vector3 origin, Vector3 dir, Vector3 c, float r, out float distance, out Vector3 normal)
-        {
-            distance = 0f;
-            normal = Vector3.zero;
-            var oc = origin - c;
-            float b = Vector3.Dot(oc, dir), cc = Vector3.Dot(oc, oc) - r * r;
-            if (cc <= 0f) return false;
-            var disc = b * b - cc;
-            if (disc < 0f) return false;
-            var t = -b - (float)Math.Sqrt(disc);
-            if (t < 0f) return false;
-            distance = t;
-            normal = (origin + dir * t - c).normalized;
-            return true;
-        }
-
-        internal static Vector3 ClosestOnSegment(Vector3 a, Vector3 b, Vector3 p)
-        {
-            var ab = b - a;
-            var l2 = Vector3.Dot(ab, ab);
-            return l2 < 1e-8f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / l2);
-        }
 
         private static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
         {
@@ -169,11 +85,11 @@ namespace UnityEngine
             {
                 if (radius > 0f && c.Contains(origin, radius))
                 {
-                    hits.Add(new RaycastHit { collider = c, distance = 0f, point = Vector3.zero, normal = -dir });
+                    hits.Add(new RaycastHit { collider = c, distance = 0f, point = Vector3.zero });
                     continue;
                 }
                 if (!c.Cast(origin, dir, radius, out var distance, out var normal) || distance > maxDistance) continue;
-                hits.Add(new RaycastHit { collider = c, distance = distance, normal = normal, point = origin + dir * distance - normal * radius });
+                hits.Add(new RaycastHit { collider = c, distance = distance, point = origin + dir * distance - normal * radius });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }

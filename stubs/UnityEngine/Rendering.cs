@@ -50,14 +50,6 @@ namespace UnityEngine
 
         public Material[] materials { get => _materials; set => _materials = (Material[])(value ?? new Material[0]).Clone(); }
         public Material[] sharedMaterials { get => materials; set => materials = value; }
-
-        public Material material
-        {
-            get => _materials.Length > 0 ? _materials[0] : null;
-            set { if (_materials.Length == 0) _materials = new Material[1]; _materials[0] = value; }
-        }
-
-        public Material sharedMaterial { get => material; set => material = value; }
     }
 
     public class MeshRenderer : Renderer { }

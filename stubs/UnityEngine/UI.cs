@@ -18,10 +18,7 @@ namespace UnityEngine.Animations
 
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : $"{message}\n{userMessage}") { }
-    }
+    public class AssertionException : Exception { }
 }
 
 namespace UnityEngine.SceneManagement
@@ -31,10 +28,5 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class FormerlySerializedAsAttribute : Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName;
-        public string oldName { get; }
-    }
+    public class FormerlySerializedAsAttribute : Attribute { }
 }
