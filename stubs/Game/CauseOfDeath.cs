@@ -1,5 +1,5 @@
 // Stand-in for the host game's CauseOfDeath enum: the causes the plug-in names, Unknown as the
-// default and Bludgeoning for weapon hits.
+// default.
 public enum CauseOfDeath
 {
     Unknown,

@@ -1,5 +1,5 @@
 // Stand-in for the host game's EnemyAI: an enemy with hit points that takes hits and dies at zero,
-// runs its AI every AIIntervalTime, and the collision helper the plug-in calls.
+// and the collision helper the plug-in calls.
 using GameNetcodeStuff;
 using Unity.Netcode;
 using UnityEngine;
@@ -9,24 +9,13 @@ public class EnemyAI : NetworkBehaviour
     public int enemyHP = 3;
     public bool isEnemyDead;
     public bool isOutside;
-    public float AIIntervalTime = 0.2f;
     public float timeSinceSpawn;
-    private float aiIntervalTimer;
 
-    public virtual void Start()
-    {
-        foreach (EnemyAICollisionDetect detect in GetComponentsInChildren<EnemyAICollisionDetect>(true))
-            if (detect.mainScript == null) detect.mainScript = this;
-    }
+    public virtual void Start() { }
 
     public virtual void Update()
     {
         timeSinceSpawn += Time.deltaTime;
-        if (isEnemyDead) return;
-        aiIntervalTimer -= Time.deltaTime;
-        if (aiIntervalTimer > 0f) return;
-        aiIntervalTimer = AIIntervalTime;
-        DoAIInterval();
     }
 
     public virtual void DoAIInterval() { }
@@ -78,13 +67,6 @@ public class EnemyAI : NetworkBehaviour
 public class EnemyAICollisionDetect : MonoBehaviour, IHittable
 {
     public EnemyAI mainScript;
-
-    public bool Hit(int force, Vector3 hitDirection, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
-    {
-        if (mainScript == null) return false;
-        mainScript.HitEnemyOnLocalClient(force, hitDirection, playerWhoHit, playHitSFX, hitID);
-        return true;
-    }
 }
 
 // Stand-ins for the three enemies the chopsticks tell apart by type.

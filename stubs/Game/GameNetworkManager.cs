@@ -2,7 +2,6 @@
 // carries the NetworkManager and knows the local player.
 using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
-using Unity.Netcode;
 using UnityEngine;
 
 public class GameNetworkManager : MonoBehaviour
@@ -10,7 +9,6 @@ public class GameNetworkManager : MonoBehaviour
     public static GameNetworkManager Instance { get; private set; }
 
     public PlayerControllerB localPlayerController;
-    public bool isHostingGame;
 
     private void Awake()
     {
@@ -18,12 +16,7 @@ public class GameNetworkManager : MonoBehaviour
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Start()
-    {
-        DontDestroyOnLoad(gameObject);
-        var network = GetComponent<NetworkManager>();
-        isHostingGame = network != null && network.IsHost;
-    }
+    public void Start() { }
 
     private void OnDestroy()
     {

@@ -40,11 +40,8 @@ public class GrabbableObject : NetworkBehaviour
     public float currentUseCooldown;
     public bool isBeingUsed;
 
-    public Collider[] propColliders;
-
     public virtual void Start()
     {
-        propColliders = GetComponentsInChildren<Collider>(true);
         // A loose item that was given no fall yet drops to the floor below it.
         if (!isHeld && !hasHitGround && startFallingPosition == Vector3.zero && targetFloorPosition == Vector3.zero)
             FallToGround();
@@ -94,11 +91,6 @@ public class GrabbableObject : NetworkBehaviour
 
     public virtual void PlayDropSFX()
     {
-        if (itemProperties != null && itemProperties.dropSFX != null)
-        {
-            AudioSource source = GetComponent<AudioSource>();
-            if (source != null) source.PlayOneShot(itemProperties.dropSFX);
-        }
         hasHitGround = true;
     }
 

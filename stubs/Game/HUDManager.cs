@@ -8,9 +8,7 @@ public class HUDManager : MonoBehaviour
 {
     public class Tip
     {
-        public string header, body, prefsKey;
-        public bool isWarning;
-        public float time;
+        public string header, body;
     }
 
     public static HUDManager Instance { get; private set; }
@@ -19,7 +17,6 @@ public class HUDManager : MonoBehaviour
     public readonly List<Tip> tipsShown = new();
     public string[] controlTipLines = new string[0];
     public int healthShown = 100;
-    public int timesHurtShown;
     private readonly HashSet<string> savedTips = new();
 
     private void Awake() => Instance = this;
@@ -33,20 +30,17 @@ public class HUDManager : MonoBehaviour
     {
         // A saved tip is shown once per prefsKey.
         if (useSave && !savedTips.Add(prefsKey)) return;
-        tipsShown.Add(new Tip { header = headerText, body = bodyText, isWarning = isWarning, prefsKey = prefsKey, time = Time.time });
+        tipsShown.Add(new Tip { header = headerText, body = bodyText });
         Debug.Log($"[HUD tip] {headerText}: {bodyText}");
     }
 
     public void UpdateHealthUI(int health, bool hurtPlayer = true)
     {
         healthShown = health;
-        if (hurtPlayer) timesHurtShown++;
     }
 
     public void ChangeControlTipMultiple(string[] allLines, bool holdingItem = false, Item itemProperties = null)
     {
         controlTipLines = allLines == null ? new string[0] : (string[])allLines.Clone();
     }
-
-    public void ClearControlTips() => controlTipLines = new string[0];
 }

@@ -1,5 +1,5 @@
 // Stand-in host session, the player's part: builds the player objects and does what a player's
-// input does in the game — spawn an item as the game spawns scrap, grab, use, interact left/right,
+// input does in the game — spawn an item as the game spawns scrap, grab, use, interact left,
 // pocket, switch slots, drop — plus killing, damaging and spawning an enemy for a test.
 using GameNetcodeStuff;
 using Unity.Netcode;
@@ -124,16 +124,12 @@ public static partial class HostSession
         item.UseItemOnClient(buttonDown);
     }
 
-    // Q and E: they reach the held item only when it takes them (equippedUsableItemQE).
-    public static void InteractLeft(PlayerControllerB p) => Interact(p, false);
-
-    public static void InteractRight(PlayerControllerB p) => Interact(p, true);
-
-    private static void Interact(PlayerControllerB p, bool right)
+    // Q: it reaches the held item only when it takes it (equippedUsableItemQE).
+    public static void InteractLeft(PlayerControllerB p)
     {
         GrabbableObject item = p.currentlyHeldObjectServer;
         if (item == null || p.isPlayerDead || !p.equippedUsableItemQE) return;
-        item.ItemInteractLeftRight(right);
+        item.ItemInteractLeftRight(false);
     }
 
     // Switching the hands to a free slot: the held item goes into the pocket (PocketItem). Nothing

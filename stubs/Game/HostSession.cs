@@ -128,12 +128,10 @@ public static partial class HostSession
     public static void Leave()
     {
         var round = StartOfRound.Instance;
-        round.shipIsLeaving = true;
         round.shipHasLanded = false;
         round.hangarDoorsClosed = true;
         RoundManager.Instance.DespawnLooseScrap();
         round.inShipPhase = true;
-        round.shipIsLeaving = false;
         round.ReviveDeadPlayers();
         round.randomMapSeed++;
     }
@@ -177,7 +175,6 @@ public static partial class HostSession
         item.name = item.itemName = name;
         item.minValue = minValue;
         item.maxValue = maxValue;
-        item.isScrap = scrap;
         item.toolTips = scrap ? new string[0] : new[] { "Pull pin : [LMB]" };
         item.spawnPrefab = Prefab(name);
         item.spawnPrefab.AddComponent<NetworkObject>();

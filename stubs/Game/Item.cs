@@ -6,14 +6,11 @@ public class Item : ScriptableObject
 {
     public string itemName;
     public GameObject spawnPrefab;
-    public bool isScrap;
     public int minValue;
     public int maxValue;
-    public float weight = 1f;
     public bool twoHanded;
     public bool holdButtonUse;
     public Vector3 restingRotation;
     public float verticalOffset;
     public string[] toolTips;
-    public AudioClip dropSFX;
 }

@@ -12,11 +12,9 @@ public class Landmine : MonoBehaviour
     {
         public float time;
         public Vector3 position;
-        public bool spawnExplosionEffect;
         public float killRange;
         public float damageRange;
         public int nonLethalDamage;
-        public float physicsForce;
     }
 
     internal static readonly List<Explosion> Explosions = new();
@@ -27,8 +25,8 @@ public class Landmine : MonoBehaviour
     {
         Explosions.Add(new Explosion
         {
-            time = Time.time, position = explosionPosition, spawnExplosionEffect = spawnExplosionEffect,
-            killRange = killRange, damageRange = damageRange, nonLethalDamage = nonLethalDamage, physicsForce = physicsForce,
+            time = Time.time, position = explosionPosition,
+            killRange = killRange, damageRange = damageRange, nonLethalDamage = nonLethalDamage,
         });
 
         if (spawnExplosionEffect)

@@ -20,7 +20,6 @@ namespace GameNetcodeStuff
 
         public float movementSpeed = 4.6f;
         public float sprintMeter = 1f;
-        public float drunkness;
         public float drunknessInertia = 1f;
         public float drunknessSpeed = 1f;
         public Vector3 externalForces;
@@ -143,9 +142,6 @@ namespace GameNetcodeStuff
                 body.transform.position = transform.position + positionOffset;
                 body.transform.rotation = transform.rotation;
                 deadBody = body.AddComponent<DeadBodyInfo>();
-                deadBody.playerScript = this;
-                deadBody.causeOfDeath = causeOfDeath;
-                deadBody.bodyVelocity = bodyVelocity;
             }
             if (IsLocalController() && HUDManager.Instance != null) HUDManager.Instance.UpdateHealthUI(0, false);
         }
@@ -200,13 +196,6 @@ namespace GameNetcodeStuff
             Vector3 target = placeObject ? placePosition : item.GetItemFloorPosition(item.transform.position);
             ReleaseItem(item, parent, target);
             if (placeObject && parentObjectTo != null && matchRotationOfParent) item.transform.rotation = parentObjectTo.transform.rotation;
-        }
-
-        // A hit from a weapon: 10 damage per point of force.
-        public bool Hit(int force, Vector3 hitDirection, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
-        {
-            DamagePlayer(force * 10, true, true, CauseOfDeath.Bludgeoning, 0, false, hitDirection);
-            return true;
         }
 
         internal bool IsLocalController() =>

@@ -12,8 +12,6 @@ public class RoundManager : MonoBehaviour
     {
         public Vector3 position;
         public float range, loudness, time;
-        public int timesPlayedInSameSpot, noiseID;
-        public bool insideClosedShip;
     }
 
     public static RoundManager Instance { get; private set; }
@@ -40,7 +38,6 @@ public class RoundManager : MonoBehaviour
         audibleNoises.Add(new AudibleNoise
         {
             position = noisePosition, range = noiseRange, loudness = noiseLoudness, time = Time.time,
-            timesPlayedInSameSpot = timesPlayedInSameSpot, insideClosedShip = noiseIsInsideClosedShip, noiseID = noiseID,
         });
     }
 

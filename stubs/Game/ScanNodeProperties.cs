@@ -3,8 +3,6 @@ using UnityEngine;
 
 public class ScanNodeProperties : MonoBehaviour
 {
-    public string headerText;
     public string subText;
     public int scrapValue;
-    public int nodeType;
 }

@@ -27,5 +27,4 @@ public class SpawnableItemWithRarity
 public class LevelAmbienceLibrary : ScriptableObject
 {
     public AudioClip[] insideAmbience = new AudioClip[0];
-    public AudioClip[] outsideAmbience = new AudioClip[0];
 }

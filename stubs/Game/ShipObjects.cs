@@ -29,14 +29,13 @@ public class CozyLights : MonoBehaviour
 public class AutoParentToShip : MonoBehaviour
 {
     public Vector3 positionOffset;
-    public Vector3 rotationOffset;
 
     private void LateUpdate()
     {
         var ship = StartOfRound.Instance != null ? StartOfRound.Instance.elevatorTransform : null;
         if (ship == null) return;
         transform.position = ship.TransformPoint(positionOffset);
-        transform.rotation = ship.rotation * Quaternion.Euler(rotationOffset);
+        transform.rotation = ship.rotation;
     }
 }
 

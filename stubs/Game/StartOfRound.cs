@@ -22,7 +22,6 @@ public class StartOfRound : NetworkBehaviour
     public int randomMapSeed;
     public bool shipHasLanded;
     public bool inShipPhase = true;
-    public bool shipIsLeaving;
     public bool hangarDoorsClosed = true;
     public Transform elevatorTransform;
     public Transform propsContainer;
@@ -35,17 +34,10 @@ public class StartOfRound : NetworkBehaviour
     public void Awake()
     {
         Instance = this;
-        allItemsList ??= ScriptableObject.CreateInstance<AllItemsList>();
-        unlockablesList ??= ScriptableObject.CreateInstance<UnlockablesList>();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Start()
-    {
-        if (GameNetworkManager.Instance != null && GameNetworkManager.Instance.localPlayerController != null)
-            localPlayerController = GameNetworkManager.Instance.localPlayerController;
-        if (currentLevel == null && currentLevelID < levels.Length) currentLevel = levels[currentLevelID];
-    }
+    public void Start() { }
 
     /// <summary>At the end of a round the dead come back in the ship, at full health.</summary>
     public void ReviveDeadPlayers()
@@ -87,6 +79,4 @@ public class UnlockableItem
 {
     public string unlockableName = "";
     public GameObject prefabObject;
-    public int unlockableType;
-    public bool alreadyUnlocked;
 }

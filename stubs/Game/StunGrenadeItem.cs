@@ -8,7 +8,6 @@ public class StunGrenadeItem : GrabbableObject
 {
     public float TimeToExplode = 2.25f;
     public float chanceToExplode = 100f;
-    public bool DestroyGrenade;
     public bool spawnDamagingShockwave;
     public AudioClip explodeSFX;
     public GameObject stunGrenadeExplosion;
@@ -40,11 +39,11 @@ public class StunGrenadeItem : GrabbableObject
         base.Update();
         if (!pinPulled || hasExploded) return;
         explodeTimer += Time.deltaTime;
-        if (explodeTimer >= TimeToExplode) ExplodeStunGrenade(DestroyGrenade);
+        if (explodeTimer >= TimeToExplode) ExplodeStunGrenade();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void ExplodeStunGrenade(bool destroy = false)
+    public void ExplodeStunGrenade()
     {
         if (hasExploded) return;
         if (chanceToExplode < 100f && !explodeOnThrow)
@@ -62,6 +61,5 @@ public class StunGrenadeItem : GrabbableObject
         }
         if (spawnDamagingShockwave)
             Landmine.SpawnExplosion(transform.position + Vector3.up * 0.2f, false, 0.5f, 3f);
-        if (destroy) DestroyObjectInHand(playerHeldBy);
     }
 }
