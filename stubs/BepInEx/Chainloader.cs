@@ -88,11 +88,7 @@ namespace BepInEx.Bootstrap
 
         private static bool Start(PluginInfo info)
         {
-            if (ManagerObject == null)
-            {
-                ManagerObject = new GameObject("BepInEx_Manager");
-                UnityEngine.Object.DontDestroyOnLoad(ManagerObject);
-            }
+            if (ManagerObject == null) ManagerObject = new GameObject("BepInEx_Manager");
 
             Log.LogInfo($"Loading [{info}]");
             PluginInfos[info.Metadata.GUID] = info;
