@@ -32,34 +32,26 @@ public static partial class HostSession
         player.thisPlayerBody = go.transform;
         player.ItemSlots = new GrabbableObject[4];
 
-        var cameraObject = Child(go.transform, "PlayerCamera", new Vector3(0f, 1.6f, 0f));
+        var cameraObject = Make("PlayerCamera", go.transform, new Vector3(0f, 1.6f, 0f));
         player.gameplayCamera = cameraObject.AddComponent<Camera>();
         player.gameplayCamera.targetTexture = new RenderTexture(860, 520, 24);
-        player.itemHolder = Child(cameraObject.transform, "ItemHolder", new Vector3(0.3f, -0.3f, 0.5f)).transform;
-        player.jetpackTurnCompass = Child(go.transform, "JetpackTurnCompass", Vector3.zero).transform;
+        player.itemHolder = Make("ItemHolder", cameraObject.transform, new Vector3(0.3f, -0.3f, 0.5f)).transform;
+        player.jetpackTurnCompass = Make("JetpackTurnCompass", go.transform, Vector3.zero).transform;
 
-        var model = Child(go.transform, "ScavengerModel", Vector3.zero);
+        var model = Make("ScavengerModel", go.transform, Vector3.zero);
         player.playerBodyAnimator = model.AddComponent<Animator>();
         Transform bone = model.transform;
         foreach (string name in HeadBonePath.Split('/'))
-            if (name != "ScavengerModel") bone = Child(bone, name, name == "metarig" ? Vector3.zero : new Vector3(0f, 0.3f, 0f)).transform;
+            if (name != "ScavengerModel") bone = Make(name, bone, name == "metarig" ? Vector3.zero : new Vector3(0f, 0.3f, 0f)).transform;
 
-        player.movementAudio = Child(go.transform, "MovementAudio", Vector3.zero).AddComponent<AudioSource>();
-        player.itemAudio = Child(go.transform, "ItemAudio", Vector3.zero).AddComponent<AudioSource>();
+        player.movementAudio = Make("MovementAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
+        player.itemAudio = Make("ItemAudio", go.transform, Vector3.zero).AddComponent<AudioSource>();
         bool local = NetworkManager.Singleton == null ? index == 0 : (ulong)index == NetworkManager.Singleton.LocalClientId;
-        if (!local) player.currentVoiceChatAudioSource = Child(go.transform, "voice", new Vector3(0f, 1.6f, 0f)).AddComponent<AudioSource>();
+        if (!local) player.currentVoiceChatAudioSource = Make("voice", go.transform, new Vector3(0f, 1.6f, 0f)).AddComponent<AudioSource>();
 
         networkObject.SpawnWithOwnership((ulong)index);
         if (local && GameNetworkManager.Instance != null) GameNetworkManager.Instance.localPlayerController = player;
         return player;
-    }
-
-    private static GameObject Child(Transform parent, string name, Vector3 localPosition)
-    {
-        var child = new GameObject(name) { layer = parent.gameObject.layer };
-        child.transform.SetParent(parent, false);
-        child.transform.localPosition = localPosition;
-        return child;
     }
 
     // An item spawned as the game spawns scrap: its spawn prefab instantiated under the scrap
@@ -96,9 +88,7 @@ public static partial class HostSession
 
         p.currentItemSlot = slot;
         p.ItemSlots[slot] = item;
-        p.currentlyHeldObjectServer = item;
-        p.isHoldingObject = true;
-        p.twoHanded = item.itemProperties != null && item.itemProperties.twoHanded;
+        p.SetHeld(item);
 
         item.playerHeldBy = p;
         item.isHeld = true;
@@ -154,9 +144,7 @@ public static partial class HostSession
         p.currentItemSlot = slot;
         GrabbableObject item = p.ItemSlots[slot];
         if (item == null) return;
-        p.currentlyHeldObjectServer = item;
-        p.isHoldingObject = true;
-        p.twoHanded = item.itemProperties != null && item.itemProperties.twoHanded;
+        p.SetHeld(item);
         item.EquipItem();
     }
 
@@ -164,9 +152,7 @@ public static partial class HostSession
     {
         GrabbableObject held = p.currentlyHeldObjectServer;
         if (held == null) return;
-        p.currentlyHeldObjectServer = null;
-        p.isHoldingObject = false;
-        p.twoHanded = false;
+        p.SetHeld(null);
         held.PocketItem();
     }
 
@@ -189,7 +175,7 @@ public static partial class HostSession
         var enemy = go.AddComponent<T>();
         enemy.enemyHP = enemyHP;
         enemy.isOutside = isOutside;
-        var collision = Child(go.transform, "Collision", Vector3.zero);
+        var collision = Make("Collision", go.transform, Vector3.zero);
         collision.layer = 19;
         var box = collision.AddComponent<BoxCollider>();
         box.center = new Vector3(0f, 1f, 0f);

@@ -136,9 +136,10 @@ public static partial class HostSession
         round.randomMapSeed++;
     }
 
+    // A child object on its parent's layer, an asset when its parent is one.
     private static GameObject Make(string name, Transform parent, Vector3 localPosition = default)
     {
-        var go = new GameObject(name);
+        var go = new GameObject(name) { layer = parent.gameObject.layer };
         go.transform.SetParent(parent, false);
         go.transform.localPosition = localPosition;
         if (parent.gameObject.isAsset) go.MarkAsAsset();

@@ -209,6 +209,14 @@ namespace GameNetcodeStuff
             return -1;
         }
 
+        // The item in the hands (null for empty hands), and whether they hold one and with both hands.
+        internal void SetHeld(GrabbableObject item)
+        {
+            currentlyHeldObjectServer = item;
+            isHoldingObject = item != null;
+            twoHanded = item != null && item.itemProperties != null && item.itemProperties.twoHanded;
+        }
+
         internal Transform DropParent()
         {
             if (StartOfRound.Instance == null) return null;
@@ -223,12 +231,7 @@ namespace GameNetcodeStuff
         {
             for (int i = 0; i < ItemSlots.Length; i++)
                 if (ItemSlots[i] == item) ItemSlots[i] = null;
-            if (currentlyHeldObjectServer == item)
-            {
-                currentlyHeldObjectServer = null;
-                isHoldingObject = false;
-                twoHanded = false;
-            }
+            if (currentlyHeldObjectServer == item) SetHeld(null);
             item.parentObject = null;
             item.isHeld = false;
             item.isPocketed = false;
@@ -257,9 +260,7 @@ namespace GameNetcodeStuff
                 if (item == null) continue;
                 ReleaseItem(item, parent, item.GetItemFloorPosition(transform.position + Vector3.up));
             }
-            currentlyHeldObjectServer = null;
-            isHoldingObject = false;
-            twoHanded = false;
+            SetHeld(null);
         }
     }
 }

@@ -41,8 +41,7 @@ public abstract class HostTest
                 if (player.ItemSlots[i] != null) UnityEngine.Object.Destroy(player.ItemSlots[i].gameObject);
                 player.ItemSlots[i] = null;
             }
-            player.currentlyHeldObjectServer = null;
-            player.isHoldingObject = false;
+            player.SetHeld(null);
         }
         HostSession.Leave();
         HostSession.Land(levelId);
