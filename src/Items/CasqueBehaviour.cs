@@ -210,6 +210,8 @@ namespace LCGarriDor.Items
             grabbableObject.FallToGround(true, true, default(Vector3));
             // Integer division: a value of 45 gives each half 22.
             grabbableObject.SetScrapValue(scrapValue / 2);
+            // Clients do not get scrapValue from Spawn, so the halved value is sent to them.
+            Networker.Instance.FinishItemSpawningClientRpc(headset.GetComponent<NetworkObject>(), scrapValue / 2, this.transform.position + deltaPos);
         }
 
         [ServerRpc(RequireOwnership = false)]

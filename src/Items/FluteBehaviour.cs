@@ -45,6 +45,7 @@ namespace LCGarriDor.Items
             // previousPlayerHeldBy is set in EquipItem, so this relies on the item having been
             // equipped at least once.
             previousPlayerHeldBy.playerBodyAnimator.SetBool(UseTzpItem, false);
+            base.DiscardItem();
         }
 
         public override void PocketItem()

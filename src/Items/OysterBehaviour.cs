@@ -16,9 +16,9 @@ public class OysterBehaviour : PhysicsProp
     {
         base.Start();
 
-        // Each spawn gets a random value from 20 to 59, because the upper bound is exclusive for
-        // integers.
-        SetScrapValue(Random.Range(20, 60));
+        // The server gives each spawn a random value from 20 to 59, because the upper bound is
+        // exclusive for integers; clients keep the value the server sends them.
+        if (IsServer) SetScrapValue(Random.Range(20, 60));
 
         itemAudio = gameObject.GetComponent<AudioSource>();
 

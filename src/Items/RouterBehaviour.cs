@@ -116,7 +116,9 @@ namespace LCGarriDor.Items
                     __rpc_exec_stage = __RpcExecStage.None;
                     if (playerId < 0 || playerId >= StartOfRound.Instance.allPlayerScripts.Length) return;
                     Vector3 overridePosition = position;
-                    if (parentTransform) overridePosition = parentTransform.TransformPoint(previousRelativePos);
+                    // The parent and relative spot are only this peer's own while it holds the
+                    // router; a lag sent by another client keeps the position that client sent.
+                    if (IsOwner && parentTransform) overridePosition = parentTransform.TransformPoint(previousRelativePos);
                     TeleportPlayerClientRpc(playerId, overridePosition, inside, insideShip);
                 }
             }

@@ -53,6 +53,13 @@ namespace LCGarriDor.Items
             MakeNoiseServerRpc();
         }
 
+        public override void OnNetworkDespawn()
+        {
+            // A screen that goes while its clip plays no longer holds back the other screens.
+            if (playingClip) clipPlayingGlobal = false;
+            base.OnNetworkDespawn();
+        }
+
         private void SetAudioSource() => player.SetTargetAudioSource(0, audioSource);
 
         private void SetOn(bool on)

@@ -1,3 +1,4 @@
+using System.Linq;
 using HarmonyLib;
 using LCGarriDor.AssetLoader;
 using UnityEngine;
@@ -9,17 +10,14 @@ namespace LCGarriDor.Patchers
     internal class PatchTV
     {
         /// <summary>
-        /// Static guard: the clips are appended once per process, on the first TV Update, and never
-        /// again.
+        /// The clips are appended once per TV, on its first Update: a TV that already holds the
+        /// added clip is left as it is, and a TV loaded later gets it too.
         /// </summary>
-        private static bool _hasPatched;
-
         [HarmonyPatch("Update")]
         [HarmonyPrefix]
         public static void PatchUpdate(TVScript __instance)
         {
-            if (_hasPatched) return;
-            _hasPatched = true;
+            if (__instance.tvClips.Contains(Assets.TintinClip)) return;
 
             // Both arrays grow by one and the new entry goes last, so each audio clip keeps the
             // same index as its video clip.

@@ -18,10 +18,10 @@ namespace LCGarriDor.Patchers
         public static void GenerateNewFloorPatch()
         {
             List<UnityEngine.AudioClip> list = new();
-            // Screams are added after every floor is generated; it does not check for clips
-            // already added, so the list grows each time.
+            // Screams are added after every floor is generated; those the ambience already holds
+            // are skipped, so each scream is in the list once.
             list.AddRange(SoundManager.Instance.currentLevelAmbience.insideAmbience);
-            list.AddRange(Assets.ScreamClips);
+            list.AddRange(Assets.ScreamClips.FindAll(clip => !list.Contains(clip)));
 
             SoundManager.Instance.currentLevelAmbience.insideAmbience = list.ToArray();
         }

@@ -608,20 +608,13 @@ public class Networker : NetworkBehaviour
         player.GetComponent<BarkFartComponent>();
     }
 
-    [ServerRpc]
+    [ServerRpc(RequireOwnership = false)]
     public void BarkFartServerRpc(bool bark, int playerId)
     {
         NetworkManager networkManager = base.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
         if (__rpc_exec_stage == __RpcExecStage.Send && (networkManager.IsClient || networkManager.IsHost))
         {
-            if (base.OwnerClientId != networkManager.LocalClientId)
-            {
-                if (networkManager.LogLevel <= LogLevel.Normal)
-                    Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
-                return;
-            }
-
             ServerRpcParams serverRpcParams = default;
             FastBufferWriter writer = __beginSendServerRpc(4192664856u, serverRpcParams, RpcDelivery.Reliable);
             writer.WriteValueSafe(in bark);
@@ -654,20 +647,13 @@ public class Networker : NetworkBehaviour
         player.movementAudio.PlayOneShot(bark ? Assets.BarkClip : Assets.FartClip, Random.Range(0.75f, 1.25f));
     }
 
-    [ServerRpc]
+    [ServerRpc(RequireOwnership = false)]
     public void QueueSoundboardServerRpc(int soundboard, Vector3 pos)
     {
         NetworkManager networkManager = base.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
         if (__rpc_exec_stage == __RpcExecStage.Send && (networkManager.IsClient || networkManager.IsHost))
         {
-            if (base.OwnerClientId != networkManager.LocalClientId)
-            {
-                if (networkManager.LogLevel <= LogLevel.Normal)
-                    Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
-                return;
-            }
-
             ServerRpcParams serverRpcParams = default;
             FastBufferWriter writer = __beginSendServerRpc(766173534u, serverRpcParams, RpcDelivery.Reliable);
             BytePacker.WriteValueBitPacked(writer, soundboard);
@@ -1043,13 +1029,6 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        if (rpcParams.Server.Receive.SenderClientId != target.OwnerClientId)
-        {
-            if (networkManager.LogLevel <= LogLevel.Normal)
-                Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
-            return;
-        }
-
         reader.ReadValueSafe(out bool value, default);
         ByteUnpacker.ReadValueBitPacked(reader, out int value2);
         target.__rpc_exec_stage = __RpcExecStage.Server;
@@ -1074,13 +1053,6 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        if (rpcParams.Server.Receive.SenderClientId != target.OwnerClientId)
-        {
-            if (networkManager.LogLevel <= LogLevel.Normal)
-                Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
-            return;
-        }
-
         ByteUnpacker.ReadValueBitPacked(reader, out int value);
         reader.ReadValueSafe(out Vector3 value2);
         target.__rpc_exec_stage = __RpcExecStage.Server;

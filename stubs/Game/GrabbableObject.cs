@@ -127,7 +127,8 @@ public class GrabbableObject : NetworkBehaviour
     }
 
     // The use button: a press is refused while the cooldown runs, and starts it (useCooldown
-    // seconds); a hold-to-use item is in use while the button is down, another one toggles.
+    // seconds); a hold-to-use item is in use, and its holder activating it, while the button is
+    // down; another one toggles.
     public void UseItemOnClient(bool buttonDown = true)
     {
         if (buttonDown)
@@ -135,7 +136,11 @@ public class GrabbableObject : NetworkBehaviour
             if (currentUseCooldown > 0f) return;
             if (useCooldown > 0f) currentUseCooldown = useCooldown;
         }
-        if (itemProperties != null && itemProperties.holdButtonUse) isBeingUsed = buttonDown;
+        if (itemProperties != null && itemProperties.holdButtonUse)
+        {
+            isBeingUsed = buttonDown;
+            if (playerHeldBy != null) playerHeldBy.activatingItem = buttonDown;
+        }
         else if (buttonDown) isBeingUsed = !isBeingUsed;
         ItemActivate(isBeingUsed, buttonDown);
     }

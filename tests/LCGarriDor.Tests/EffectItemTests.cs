@@ -148,11 +148,19 @@ public class EffectItemTests : HostTest, IDisposable
     public void RouterHeldOnAMoonPutsItsHolderBackWhereHeStood()
     {
         UnityEngine.Random.InitState(11);
-        Held<RouterBehaviour>(Assets.RouterItem);
+        var router = Held<RouterBehaviour>(Assets.RouterItem);
         var trail = new List<Vector3>();
         var backs = Walk(20f, trail);
         Assert.True(backs.Count >= 3);
         Assert.All(backs, b => Assert.Contains(trail, p => Vector3.Distance(p, b.to) < 0.001f));
+
+        // Then another player holds it: his client's lag sends where he stood.
+        HostSession.Drop(Local);
+        var other = HostSession.Players[1];
+        HostSession.Grab(other, router);
+        var stood = other.transform.position - new Vector3(0.5f, 0f, 0f);
+        router.TeleportPlayerServerRpc(1, stood, false, true);
+        Assert.Equal(stood, other.transform.position);
     }
 
     // The drawn intervals fall from up to 4 s to at most 0.5 s after 70 s held.

@@ -201,7 +201,7 @@ public class PatchTests : HostTest
     }
 
     [Fact]
-    public void EachNewFloorAddsTheSixScreamsToTheInsideAmbience()
+    public void ANewFloorAddsTheSixScreamsToTheInsideAmbienceOnce()
     {
         var library = StartOfRound.Instance.levels[2].levelAmbienceLibrary;
         var before = library.insideAmbience;
@@ -215,7 +215,7 @@ public class PatchTests : HostTest
 
             HostSession.Leave();
             HostSession.Land(2);
-            Assert.Equal(before.Concat(Assets.ScreamClips).Concat(Assets.ScreamClips), library.insideAmbience);
+            Assert.Equal(before.Concat(Assets.ScreamClips), library.insideAmbience);
         }
         finally { library.insideAmbience = before; }
     }
@@ -273,5 +273,13 @@ public class PatchTests : HostTest
             tv.TurnTVOnOff(false);
             tv.currentClip = 0;
         }
+
+        // A TV of a game started later is a new object, and it gets the clip as well.
+        var later = new GameObject("Television").AddComponent<TVScript>();
+        EngineLoop.Step();
+        EngineLoop.Step();
+        Assert.Equal([Assets.TintinClip], later.tvClips);
+        Assert.Equal([Assets.TintinAudio], later.tvAudioClips);
+        Object.Destroy(later.gameObject);
     }
 }

@@ -27,7 +27,6 @@ public class SoundItemTests : HostTest, System.IDisposable
     {
         foreach (var o in spawned) Object.Destroy(o is Component c && c != null ? c.gameObject : o);
         StartOfRound.Instance.voiceChatModule.IsMuted = false;
-        typeof(ScreenBehaviour).GetField("clipPlayingGlobal", Private)!.SetValue(null, false);
         var filter = P1.currentVoiceChatAudioSource.GetComponent<AudioDistortionFilter>();
         if (filter != null) filter.distortionLevel = 0f;
         Step();
@@ -285,6 +284,13 @@ public class SoundItemTests : HostTest, System.IDisposable
         Assert.True(RunUntil(() => !first.GetComponent<VideoPlayer>().isPlaying, 12f));
         Use(Local);
         Assert.Equal([Assets.TranstitionClip], video.played);
+
+        // The playing screen is despawned mid-clip: the first one plays again.
+        video.GetComponent<Unity.Netcode.NetworkObject>().Despawn();
+        Step();
+        SwitchSlot(Local, 0);
+        Use(Local);
+        Assert.Equal(4, first.GetComponent<VideoPlayer>().played.Count);
     }
 
     [Fact]
@@ -381,7 +387,7 @@ public class SoundItemTests : HostTest, System.IDisposable
         Assert.True(audio.isPlaying);
         Drop(Local);
         RunFor(1f);
-        Assert.False(audio.isPlaying || Local.playerBodyAnimator.GetBool("useTZPItem"));
+        Assert.False(audio.isPlaying || Local.playerBodyAnimator.GetBool("useTZPItem") || Local.activatingItem);
     }
 
     [Fact]

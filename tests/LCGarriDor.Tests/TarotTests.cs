@@ -371,6 +371,25 @@ public class TarotTests : HostTest, IDisposable
         Assert.True(Local.GetComponent<BarkFartComponent>().IsActive);
     }
 
+    [Fact]
+    public void BarksAndSoundboardsAreSentFromAPeerThatDoesNotOwnTheNetworker()
+    {
+        Draw<MelodieCard>();
+        var networker = Utils.Networker.Instance.NetworkObject;
+        var node = RoundManager.Instance.outsideAINodes[0].transform.position;
+        var start = Time.time;
+        networker.ChangeOwnership(1);
+        try
+        {
+            Utils.Networker.Instance.BarkFartServerRpc(true, 0);
+            Utils.Networker.Instance.QueueSoundboardServerRpc(0, node);
+            EngineLoop.RunFor(1f);
+        }
+        finally { networker.ChangeOwnership(0); }
+        Assert.Single(Heard(Assets.BarkClip, start));
+        Assert.Contains(AudioSource.PlayedLog, p => p.time >= start && p.clip == Assets.Soundboards[0] && p.position == node);
+    }
+
     [Theory]
     [InlineData(-1)]
     [InlineData(43)]
