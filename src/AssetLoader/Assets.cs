@@ -177,9 +177,9 @@ internal static class Assets
     public static List<AudioClip> Soundboards = new List<AudioClip>();
 
     /// <summary>
-    /// Loads both bundles and then fills every asset field. A missing heavy or plan bundle logs,
-    /// sets HasError and returns before any asset, item or rarity is set, which leaves all fields
-    /// below null.
+    /// Loads both bundles and then fills every asset field. A missing heavy or plan bundle (or no
+    /// folder to read the heavy one from) sets HasError and returns before any asset, item or
+    /// rarity is set, which leaves all fields below null.
     /// </summary>
     public static void LoadBundles()
     {
@@ -201,11 +201,15 @@ internal static class Assets
                 return;
             }
         }
-        else ModBase.HasError = true;
+        else
+        {
+            ModBase.HasError = true;
+
+            return;
+        }
         
 
-        // Checked after the heavy bundle has been attempted, so HasError can be set by either
-        // bundle before this returns.
+        // Checked once the heavy bundle has loaded; a missing plan bundle stops the load here.
         if (planBundleStream == null)
         {
             ModBase.Instance.logger.LogError("Cannot load assets bundle, stream is null");

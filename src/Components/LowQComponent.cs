@@ -47,6 +47,7 @@ namespace LCGarriDor.Components
         {
             if (lowQTexture == null) return;
             lowQTexture.Release();
+            Destroy(lowQTexture);
         }
 
         private void OnDisable()

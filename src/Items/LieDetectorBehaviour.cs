@@ -19,7 +19,8 @@ public class LieDetectorBehaviour : GrabbableObject
   private float lastDetect;
   private bool isPlaying;
   private float lastPlayerSpeak;
-  private bool hasActivated;
+  // Starts as triggered, so only speech heard after the item appears arms a result.
+  private bool hasActivated = true;
 
   public override void Start()
   {

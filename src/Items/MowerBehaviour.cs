@@ -78,12 +78,12 @@ public class MowerBehaviour : PhysicsProp
             if (wasHeld)
             {
                 // Turning speed becomes fall damage: a 4 degree turn in one frame adds 20, capped
-                // at 50, and the total is held between -150 and 150. Crossing 0/360 reads as a
-                // jump near 360, so that frame adds the full 50.
+                // at 50, and the total is held between -150 and 150. The turn is the shortest
+                // angle between the headings, so crossing 0/360 counts as the small turn it is.
                 var damage = Mathf.Clamp(
                     playerHeldBy.fallValueUncapped + Mathf.Clamp(
                         Mathf.Abs(
-                            playerHeldBy.transform.eulerAngles.y - previousYAngle
+                            Mathf.DeltaAngle(previousYAngle, playerHeldBy.transform.eulerAngles.y)
                         ) * 5f,
                         0f, 50f
                     ),
