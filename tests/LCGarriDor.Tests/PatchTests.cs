@@ -277,7 +277,6 @@ public class PatchTests : HostTest
         // A TV of a game started later is a new object, and it gets the clip as well.
         var later = new GameObject("Television").AddComponent<TVScript>();
         EngineLoop.Step();
-        EngineLoop.Step();
         Assert.Equal([Assets.TintinClip], later.tvClips);
         Assert.Equal([Assets.TintinAudio], later.tvAudioClips);
         Object.Destroy(later.gameObject);
