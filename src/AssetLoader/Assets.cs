@@ -29,7 +29,7 @@ internal static class Assets
     public static Material ScreenOffMat;
 
     public static Material ScreenOnMat;
-    public static VideoClip TranstitionClip;
+    public static VideoClip TransitionClip;
 
     //Call
     public static AudioClip Comsau;
@@ -327,7 +327,7 @@ internal static class Assets
 
         ScreenOffMat = planBundle.LoadAsset<Material>("Assets/Screen/ScreenOff.mat");
         ScreenOnMat = planBundle.LoadAsset<Material>("Assets/Screen/ScreenRenderMat.mat");
-        TranstitionClip = planBundle.LoadAsset<VideoClip>("Assets/Screen/transition.mp4");
+        TransitionClip = planBundle.LoadAsset<VideoClip>("Assets/Screen/transition.mp4");
 
         // Loads cg1.mp4 to cg25.mp4 from the heavy bundle, not the plan bundle. The name uses i +
         // 1, so the list index is one lower than the file number, e.g. index 0 is cg1.

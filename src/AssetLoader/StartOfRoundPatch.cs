@@ -26,10 +26,10 @@ internal class StartOfRoundPatch
     {
         // Only the first unlockable named "Disco Ball" is cloned; if none matches,
         // Assets.DiscoBall stays unassigned.
-        foreach (UnlockableItem canvas in __instance.unlockablesList.unlockables.Where( (unlockable) => unlockable.unlockableName == "Disco Ball"))
+        foreach (UnlockableItem discoBallUnlockable in __instance.unlockablesList.unlockables.Where( (unlockable) => unlockable.unlockableName == "Disco Ball"))
         {
             // Copies the prefab with no parent so it stays out of the ship hierarchy.
-            Assets.DiscoBall = UnityEngine.Object.Instantiate(canvas.prefabObject, null, true);
+            Assets.DiscoBall = UnityEngine.Object.Instantiate(discoBallUnlockable.prefabObject, null, true);
             // Parked far below the map so it is never seen.
             Assets.DiscoBall.transform.position = new Vector3(0, -1000, 0);
             // Disabled so the copy does not attach itself to the ship.

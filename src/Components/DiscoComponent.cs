@@ -52,11 +52,11 @@ public class DiscoComponent : MonoBehaviour {
     private void SetLights(bool state) {
         // Relies on the prefab layout: the two lights are the first two grandchildren under child
         // 0.
-        var z1 = discoBall.transform.GetChild(0).GetChild(0).GetChild(0);
-        var z2 = discoBall.transform.GetChild(0).GetChild(0).GetChild(1);
+        var light1 = discoBall.transform.GetChild(0).GetChild(0).GetChild(0);
+        var light2 = discoBall.transform.GetChild(0).GetChild(0).GetChild(1);
 
-        z1.gameObject.GetComponent<Light>().enabled = state;
-        z2.gameObject.GetComponent<Light>().enabled = state;
+        light1.gameObject.GetComponent<Light>().enabled = state;
+        light2.gameObject.GetComponent<Light>().enabled = state;
     }
 
     private void Update() {

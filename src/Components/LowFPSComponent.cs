@@ -10,7 +10,7 @@ namespace LCGarriDor.Components
     {
         private GameNetcodeStuff.PlayerControllerB targetPlayer;
         public int targetFPS = 10;
-        private int orignalFPS;
+        private int originalFPS;
         private int originalVSync;
 
         public bool IsActive { get; private set; } = false;
@@ -22,7 +22,7 @@ namespace LCGarriDor.Components
             if (GetComponent<GameNetcodeStuff.PlayerControllerB>() == null) return;
             targetPlayer = GetComponent<GameNetcodeStuff.PlayerControllerB>();
             if (targetPlayer == GameNetworkManager.Instance.localPlayerController && !targetPlayer.isPlayerDead && targetPlayer.isPlayerControlled) {
-                orignalFPS = Application.targetFrameRate;
+                originalFPS = Application.targetFrameRate;
                 originalVSync = QualitySettings.vSyncCount;
             }
         }
@@ -52,7 +52,7 @@ namespace LCGarriDor.Components
             }
             else {
                 QualitySettings.vSyncCount = originalVSync;
-                Application.targetFrameRate = orignalFPS;
+                Application.targetFrameRate = originalFPS;
             }
 
             IsActive = active;
@@ -61,7 +61,7 @@ namespace LCGarriDor.Components
         private void Disable()
         {
             QualitySettings.vSyncCount = originalVSync;
-            Application.targetFrameRate = orignalFPS;
+            Application.targetFrameRate = originalFPS;
             IsActive = false;
         }
     }

@@ -91,19 +91,19 @@ namespace LCGarriDor.Items
                         ModBase.Instance.logger.LogDebug($"Hit player : " + playerToHit.playerUsername + "; id : " + playerToHit.playerClientId);
                     }
                 }
-                bool flag = false;
-                bool flag2 = false;
+                bool enemyWasHit = false;
+                bool playerWasHit = false;
                 if (enemyToHit != null)
                 {
                     if (enemyToHit.GetType() == typeof(MouthDogAI))
                     {
                         enemyToHit.KillEnemy(true);
-                        flag = true;
+                        enemyWasHit = true;
                     }
                     else if (enemyToHit.GetType() == typeof(CaveDwellerAI))
                     {
                         enemyToHit.GetComponent<NetworkObject>().Despawn(true);
-                        flag = true;
+                        enemyWasHit = true;
                     } else if (enemyToHit.GetType() == typeof(RedLocustBees))
                     {
                         enemyToHit.KillEnemy(true);
@@ -117,20 +117,20 @@ namespace LCGarriDor.Items
                         DestroyItemClientRpc();
                         else if(random <= 70)
                             DestroyAndExplodeClientRpc();
-                        flag = true;
+                        enemyWasHit = true;
                     }
                 }
-                if (playerToHit != null && !flag)
+                if (playerToHit != null && !enemyWasHit)
                 {
-                    flag2 = true;
+                    playerWasHit = true;
                 }
                 // A strike that found nothing makes no noise and sends no client update.
-                if (!flag2 && !flag)
+                if (!playerWasHit && !enemyWasHit)
                 {
                     return;
                 }
                 RoundManager.Instance.PlayAudibleNoise(transform.position, 17f, 0.3f, 0, isInShipRoom && StartOfRound.Instance.hangarDoorsClosed, 0);
-                UseItemClientRpc(playerToHit != null && !flag, (playerToHit == null) ? 0uL : playerToHit.playerClientId);
+                UseItemClientRpc(playerToHit != null && !enemyWasHit, (playerToHit == null) ? 0uL : playerToHit.playerClientId);
             }
         }
 

@@ -85,8 +85,8 @@ namespace LCGarriDor.Items
         {
             // Roughly a 10% chance of the alternate tune; it is rolled on stop as well but only
             // matters while playing.
-            bool val = UnityEngine.Random.Range(0, 100) < 10;
-            UseItemClientRpc(activate, val);
+            bool bacteria = UnityEngine.Random.Range(0, 100) < 10;
+            UseItemClientRpc(activate, bacteria);
         }
 
         [ClientRpc]

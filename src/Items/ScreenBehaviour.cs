@@ -83,16 +83,16 @@ namespace LCGarriDor.Items
             playingClip = true;
 
             SetAudioSource();
-            PlayClip(Assets.TranstitionClip);
+            PlayClip(Assets.TransitionClip);
             SetOn(true);
 
             yield return new WaitForSeconds(0.5f);
 
-            float clipLenght = PlayClip(Assets.ScreenClips[clipIndex]);
+            float clipLength = PlayClip(Assets.ScreenClips[clipIndex]);
 
-            yield return new WaitForSeconds(clipLenght);
+            yield return new WaitForSeconds(clipLength);
 
-            PlayClip(Assets.TranstitionClip);
+            PlayClip(Assets.TransitionClip);
             player.time = 1.0;
 
             yield return new WaitForSeconds(0.5f);

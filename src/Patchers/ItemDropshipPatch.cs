@@ -22,9 +22,9 @@ namespace LCGarriDor.Patchers
             {
                 // Only four spawn points exist, so the fifth item reuses the first point, and so
                 // on.
-                GameObject gameObject11 = UnityEngine.Object.Instantiate(itemInDelivery[i].spawnPrefab, __instance.itemSpawnPositions[i % 4].position, Quaternion.identity);
-                gameObject11.GetComponent<GrabbableObject>().fallTime = 0f;
-                gameObject11.GetComponent<NetworkObject>().Spawn(destroyWithScene: true);
+                GameObject deliveredItem = UnityEngine.Object.Instantiate(itemInDelivery[i].spawnPrefab, __instance.itemSpawnPositions[i % 4].position, Quaternion.identity);
+                deliveredItem.GetComponent<GrabbableObject>().fallTime = 0f;
+                deliveredItem.GetComponent<NetworkObject>().Spawn(destroyWithScene: true);
             }
 
             itemInDelivery.Clear();

@@ -21,20 +21,20 @@ namespace LCGarriDor.Patchers
 
             // Both arrays grow by one and the new entry goes last, so each audio clip keeps the
             // same index as its video clip.
-            AudioClip[] newTCA = new AudioClip[__instance.tvAudioClips.Length + 1];
-            VideoClip[] newTCC = new VideoClip[__instance.tvClips.Length + 1];
+            AudioClip[] newAudioClips = new AudioClip[__instance.tvAudioClips.Length + 1];
+            VideoClip[] newVideoClips = new VideoClip[__instance.tvClips.Length + 1];
 
             for (int i = 0; i < __instance.tvAudioClips.Length; ++i)
-                newTCA[i] = __instance.tvAudioClips[i];
+                newAudioClips[i] = __instance.tvAudioClips[i];
 
             for (int i = 0; i < __instance.tvClips.Length; ++i)
-                newTCC[i] = __instance.tvClips[i];
+                newVideoClips[i] = __instance.tvClips[i];
 
-            newTCA[newTCA.Length - 1] = Assets.TintinAudio;
-            newTCC[newTCC.Length - 1] = Assets.TintinClip;
+            newAudioClips[newAudioClips.Length - 1] = Assets.TintinAudio;
+            newVideoClips[newVideoClips.Length - 1] = Assets.TintinClip;
 
-            __instance.tvAudioClips = newTCA;
-            __instance.tvClips = newTCC;
+            __instance.tvAudioClips = newAudioClips;
+            __instance.tvClips = newVideoClips;
         }
     }
 }

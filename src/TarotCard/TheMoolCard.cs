@@ -73,28 +73,28 @@ namespace LCGarriDor.TarotCard
             var initMat0 = cardRenderer.materials[0];
             var initMat1 = cardRenderer.materials[1];
             var initMat2 = cardRenderer.materials[2];
-            float burnA = 0;
+            float burnTime = 0;
             // Blends all three material slots toward the burn material over 0.3 seconds of frame
             // time.
-            while (burnA < 0.3f)
+            while (burnTime < 0.3f)
             {
-                cardRenderer.materials[0].Lerp(initMat0, GetCardBurn(), burnA / 0.3f);
-                cardRenderer.materials[1].Lerp(initMat1, GetCardBurn(), burnA / 0.3f);
-                cardRenderer.materials[2].Lerp(initMat2, GetCardBurn(), burnA / 0.3f);
-                burnA += UnityEngine.Time.deltaTime;
+                cardRenderer.materials[0].Lerp(initMat0, GetCardBurn(), burnTime / 0.3f);
+                cardRenderer.materials[1].Lerp(initMat1, GetCardBurn(), burnTime / 0.3f);
+                cardRenderer.materials[2].Lerp(initMat2, GetCardBurn(), burnTime / 0.3f);
+                burnTime += UnityEngine.Time.deltaTime;
                 yield return null;
             }
             yield return new WaitForSeconds(0.2f);
 
             Vector3 initScale = cardPrefab.transform.localScale;
 
-            float a_delta = 0;
-            while (a_delta < 0.3f)
+            float shrinkTime = 0;
+            while (shrinkTime < 0.3f)
             {
                 // The scale shrinks by the control curve over 0.3 seconds; the loop can end just
                 // short of 1, so the scale is set to zero after it.
-                cardPrefab.transform.localScale = initScale * (1 - Card.ControlCurve.Evaluate(a_delta / 0.3f));
-                a_delta += UnityEngine.Time.deltaTime;
+                cardPrefab.transform.localScale = initScale * (1 - Card.ControlCurve.Evaluate(shrinkTime / 0.3f));
+                shrinkTime += UnityEngine.Time.deltaTime;
                 yield return null;
             }
             cardPrefab.transform.localScale = Vector3.zero;

@@ -507,10 +507,10 @@ public class Networker : NetworkBehaviour
 
         if (__rpc_exec_stage != __RpcExecStage.Execute || (!networkManager.IsClient && !networkManager.IsHost)) return;
         __rpc_exec_stage = __RpcExecStage.None;
-        StartCoroutine(waitForItemToSpawnOnClient(netRef, scrapValue, startPos));
+        StartCoroutine(WaitForItemToSpawnOnClient(netRef, scrapValue, startPos));
     }
 
-    private static IEnumerator waitForItemToSpawnOnClient(NetworkObjectReference netRef, int scrapValue, Vector3 startPos)
+    private static IEnumerator WaitForItemToSpawnOnClient(NetworkObjectReference netRef, int scrapValue, Vector3 startPos)
     {
         NetworkObject networkObject = null;
         var startTime = Time.realtimeSinceStartup;
@@ -543,10 +543,10 @@ public class Networker : NetworkBehaviour
         component.BeginPlay();
     }
     
-    private static IEnumerator StartDiscoCoroutine(DiscoComponent rot)
+    private static IEnumerator StartDiscoCoroutine(DiscoComponent disco)
     {
         yield return new WaitForFixedUpdate();
-        rot.StartDisco();
+        disco.StartDisco();
     }
 
     private static IEnumerator PlayingRotateCoroutine(RotateComponent rot, int clip)
@@ -770,9 +770,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerToScare);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).NScareServerRpc(value);
+        ((Networker)target).NScareServerRpc(playerToScare);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -781,9 +781,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerToScare);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).NScareClientRpc(value);
+        ((Networker)target).NScareClientRpc(playerToScare);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -792,9 +792,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).SpectrumServerRpc(value);
+        ((Networker)target).SpectrumServerRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -803,10 +803,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
-        ByteUnpacker.ReadValueBitPacked(reader, out int value2);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
+        ByteUnpacker.ReadValueBitPacked(reader, out int clip);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).SpectrumClientRpc(value, value2);
+        ((Networker)target).SpectrumClientRpc(playerId, clip);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -815,9 +815,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).RotateServerRpc(value);
+        ((Networker)target).RotateServerRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -826,9 +826,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).RotateClientRpc(value);
+        ((Networker)target).RotateClientRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -837,10 +837,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
-        ByteUnpacker.ReadValueBitPacked(reader, out int value2);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
+        ByteUnpacker.ReadValueBitPacked(reader, out int clipId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).PlayRotateClipServerRpc(value, value2);
+        ((Networker)target).PlayRotateClipServerRpc(playerId, clipId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -849,10 +849,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
-        ByteUnpacker.ReadValueBitPacked(reader, out int value2);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
+        ByteUnpacker.ReadValueBitPacked(reader, out int clipId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).PlayRotateClipClientRpc(value, value2);
+        ((Networker)target).PlayRotateClipClientRpc(playerId, clipId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -861,9 +861,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).PlayStomachacheClipServerRpc(value);
+        ((Networker)target).PlayStomachacheClipServerRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -872,9 +872,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).PlayStomachacheClipClientRpc(value);
+        ((Networker)target).PlayStomachacheClipClientRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -883,9 +883,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).SpawnKKItemServerRpc(value);
+        ((Networker)target).SpawnKKItemServerRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -894,10 +894,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
-        ByteUnpacker.ReadValueBitPacked(reader, out int value2);
+        ByteUnpacker.ReadValueBitPacked(reader, out int clipNbr);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).SpawnKKItemClientRpc(value, value2);
+        ((Networker)target).SpawnKKItemClientRpc(clipNbr, playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -906,9 +906,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).UseShieldServerRpc(value);
+        ((Networker)target).UseShieldServerRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -917,9 +917,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).UseShieldClientRpc(value);
+        ((Networker)target).UseShieldClientRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -928,9 +928,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out ulong value);
+        ByteUnpacker.ReadValueBitPacked(reader, out ulong cardId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).PlayJsuisouClipServerRpc(value);
+        ((Networker)target).PlayJsuisouClipServerRpc(cardId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -939,9 +939,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out ulong value);
+        ByteUnpacker.ReadValueBitPacked(reader, out ulong cardId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).PlayJsuisouClipClientRpc(value);
+        ((Networker)target).PlayJsuisouClipClientRpc(cardId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
     
@@ -950,9 +950,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out ulong value);
+        ByteUnpacker.ReadValueBitPacked(reader, out ulong cardId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).PlayPlusTardClipClientRpc(value);
+        ((Networker)target).PlayPlusTardClipClientRpc(cardId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -961,9 +961,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).DiscoStartClientRpc(value);
+        ((Networker)target).DiscoStartClientRpc(playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -972,9 +972,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        reader.ReadValueSafe(out Vector3 value);
+        reader.ReadValueSafe(out Vector3 pos);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).PlayFauxServerRpc(value);
+        ((Networker)target).PlayFauxServerRpc(pos);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -983,9 +983,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        reader.ReadValueSafe(out Vector3 value);
+        reader.ReadValueSafe(out Vector3 pos);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).PlayFauxClientRpc(value);
+        ((Networker)target).PlayFauxClientRpc(pos);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -994,9 +994,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out ulong value);
+        ByteUnpacker.ReadValueBitPacked(reader, out ulong playerID);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).PlayerDieClientRpc(value);
+        ((Networker)target).PlayerDieClientRpc(playerID);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -1005,11 +1005,11 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        reader.ReadValueSafe(out NetworkObjectReference value, default);
-        ByteUnpacker.ReadValueBitPacked(reader, out int value2);
-        reader.ReadValueSafe(out Vector3 value3);
+        reader.ReadValueSafe(out NetworkObjectReference netRef, default);
+        ByteUnpacker.ReadValueBitPacked(reader, out int scrapValue);
+        reader.ReadValueSafe(out Vector3 startPos);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).FinishItemSpawningClientRpc(value, value2, value3);
+        ((Networker)target).FinishItemSpawningClientRpc(netRef, scrapValue, startPos);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -1018,9 +1018,9 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerClientId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).BarkClientRpc(value);
+        ((Networker)target).BarkClientRpc(playerClientId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -1029,10 +1029,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        reader.ReadValueSafe(out bool value, default);
-        ByteUnpacker.ReadValueBitPacked(reader, out int value2);
+        reader.ReadValueSafe(out bool bark, default);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).BarkFartServerRpc(value, value2);
+        ((Networker)target).BarkFartServerRpc(bark, playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -1041,10 +1041,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        reader.ReadValueSafe(out bool value, default);
-        ByteUnpacker.ReadValueBitPacked(reader, out int value2);
+        reader.ReadValueSafe(out bool bark, default);
+        ByteUnpacker.ReadValueBitPacked(reader, out int playerId);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).BarkFartClientRpc(value, value2);
+        ((Networker)target).BarkFartClientRpc(bark, playerId);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -1053,10 +1053,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
-        reader.ReadValueSafe(out Vector3 value2);
+        ByteUnpacker.ReadValueBitPacked(reader, out int soundboard);
+        reader.ReadValueSafe(out Vector3 pos);
         target.__rpc_exec_stage = __RpcExecStage.Server;
-        ((Networker)target).QueueSoundboardServerRpc(value, value2);
+        ((Networker)target).QueueSoundboardServerRpc(soundboard, pos);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
 
@@ -1065,10 +1065,10 @@ public class Networker : NetworkBehaviour
     {
         NetworkManager networkManager = target.NetworkManager;
         if (networkManager == null || !networkManager.IsListening) return;
-        ByteUnpacker.ReadValueBitPacked(reader, out int value);
-        reader.ReadValueSafe(out Vector3 value2);
+        ByteUnpacker.ReadValueBitPacked(reader, out int soundboard);
+        reader.ReadValueSafe(out Vector3 pos);
         target.__rpc_exec_stage = __RpcExecStage.Execute;
-        ((Networker)target).QueueSoundboardClientRpc(value, value2);
+        ((Networker)target).QueueSoundboardClientRpc(soundboard, pos);
         target.__rpc_exec_stage = __RpcExecStage.None;
     }
     

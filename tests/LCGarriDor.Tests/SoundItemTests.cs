@@ -267,7 +267,7 @@ public class SoundItemTests : HostTest, System.IDisposable
         Assert.Equal(Assets.ScreenOnMat, renderer.sharedMaterials[1]);
         Assert.True(RunUntil(() => renderer.sharedMaterials[1] == Assets.ScreenOffMat, 12f));
         Assert.False(video.isPlaying);
-        Assert.Equal([Assets.TranstitionClip, Assets.ScreenClips[19], Assets.TranstitionClip], video.played);
+        Assert.Equal([Assets.TransitionClip, Assets.ScreenClips[19], Assets.TransitionClip], video.played);
         AssertEvery(Noises(screen, t0, 17f, 0.6f), 7, 1.5f);
     }
 
@@ -283,7 +283,7 @@ public class SoundItemTests : HostTest, System.IDisposable
         Assert.Empty(video.played);
         Assert.True(RunUntil(() => !first.GetComponent<VideoPlayer>().isPlaying, 12f));
         Use(Local);
-        Assert.Equal([Assets.TranstitionClip], video.played);
+        Assert.Equal([Assets.TransitionClip], video.played);
 
         // The playing screen is despawned mid-clip: the first one plays again.
         video.GetComponent<Unity.Netcode.NetworkObject>().Despawn();
