@@ -46,7 +46,7 @@ namespace LCGarriDor.Components
         {
             // Any invalid state ends the effect completely, and StartRotating must be called again
             // to resume.
-            if (StartOfRound.Instance.inShipPhase == true || StartOfRound.Instance.shipHasLanded == false || !IsPlayerValid())
+            if (StartOfRound.Instance.inShipPhase || !StartOfRound.Instance.shipHasLanded || !IsPlayerValid())
             {
                 if (canRotate) StopRotating();
                 return;

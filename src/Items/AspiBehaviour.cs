@@ -57,7 +57,7 @@ public class AspiBehaviour : NoisemakerProp
         PlayerControllerB localPlayer = GameNetworkManager.Instance.localPlayerController;
         // Each client pulls only its own local player, and never the holder.
         if (!localPlayer || !localPlayer.isPlayerControlled || localPlayer.isPlayerDead ||
-            (playerHeldBy && localPlayer.playerClientId == playerHeldBy.playerClientId)) return;;
+            (playerHeldBy && localPlayer.playerClientId == playerHeldBy.playerClientId)) return;
         
         float distance = Vector3.Distance(localPlayer.transform.position, suckPoint.position);
         if (distance > suckRange) return;
@@ -98,7 +98,7 @@ public class AspiBehaviour : NoisemakerProp
         float deltaTime = 0;
         while (deltaTime < 0.25)
         {
-            loopSource.volume = (float)(1 - deltaTime / 0.25f);
+            loopSource.volume = 1 - deltaTime / 0.25f;
             itemAudio.volume = Mathf.Lerp(0.5f, 1f, deltaTime / 0.25f);
             deltaTime += Time.deltaTime;
             yield return null;

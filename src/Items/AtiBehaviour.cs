@@ -37,7 +37,7 @@ public class AtiBehaviour : GrabbableObject
     {
         base.DiscardItem();
         if (!previousHolder || previousHolder.isPlayerDead || !previousHolder.isPlayerControlled
-            || previousHolder != GameNetworkManager.Instance.localPlayerController) return;;
+            || previousHolder != GameNetworkManager.Instance.localPlayerController) return;
         var lowFpsComp = previousHolder.gameObject.GetComponent<LowFPSComponent>();
         if (!lowFpsComp) return;
         lowFpsComp.SetActive(false);

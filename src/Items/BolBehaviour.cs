@@ -17,7 +17,7 @@ public class BolBehaviour : GrabbableObject
 
     public override void ItemActivate(bool used, bool buttonDown = true)
     {
-        if (!IsOwner || deactivated || buttonDown == false || !isHeld || playerHeldBy == null) return;
+        if (!IsOwner || deactivated || !buttonDown || !isHeld || playerHeldBy == null) return;
         UseItemServerRpc();
     }
 

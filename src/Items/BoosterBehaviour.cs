@@ -80,7 +80,7 @@ public class BoosterBehaviour : GrabbableObject
 
     public override void ItemActivate(bool used, bool buttonDown = true)
     {
-        if (!IsOwner || buttonDown == false || !enabled || !StartOfRound.Instance.shipHasLanded) return;
+        if (!IsOwner || !buttonDown || !enabled || !StartOfRound.Instance.shipHasLanded) return;
         if (broken)
             UseBrokenServerRpc();
         else

@@ -70,7 +70,7 @@ namespace LCGarriDor.Items
         public override void GrabItem()
         {
             // Broken headsets send no grab notice, so they never distort a voice.
-            if (!deactivated && IsOwner && (bool)playerHeldBy)
+            if (!deactivated && IsOwner && playerHeldBy)
             {
                 // Notify other clients so they can apply a distortion filter
                 ItemGrabServerRpc(playerHeldBy.playerClientId);
@@ -84,7 +84,7 @@ namespace LCGarriDor.Items
 
         public override void DiscardItem()
         {
-            if (!deactivated && IsOwner && (bool)playerHeldBy)
+            if (!deactivated && IsOwner && playerHeldBy)
             {
                 // Notify other clients so they can remove the distortion filter (of this item)
                 ItemDropServerRpc(playerHeldBy.playerClientId);

@@ -22,7 +22,7 @@ namespace LCGarriDor.Items
             base.ItemActivate(used, buttonDown);
             // The server RPC is only sent by the owner, once per press, while the cheese is still
             // usable.
-            if (!deactivated && buttonDown && !(StartOfRound.Instance == null) && IsOwner)
+            if (!deactivated && buttonDown && StartOfRound.Instance != null && IsOwner)
             {
                 UseItemServerRpc();
             }

@@ -25,7 +25,7 @@ namespace LCGarriDor.Items
             base.ItemActivate(used, buttonDown);
             // The 0.5 s gate is only a local pre-check; the client RPC resets lastUseTime once a
             // strike actually lands.
-            if (playerHeldBy != null && (buttonDown) && enabled && Time.time - lastUseTime >= 0.5)
+            if (playerHeldBy != null && buttonDown && enabled && Time.time - lastUseTime >= 0.5)
             {
                 // Backdating by 0.45 s lets a miss be retried after 0.05 s instead of the full
                 // half second.
@@ -55,7 +55,7 @@ namespace LCGarriDor.Items
             {
                 // The sphere starts 0.35 units left of the camera, with radius 1.5 and a reach of
                 // 1.5 along the view direction, and it includes trigger colliders.
-                RaycastHit[] raycastHits = Physics.SphereCastAll(playerHeldBy.gameplayCamera.transform.position + playerHeldBy.gameplayCamera.transform.right * -0.35f, 1.5f, playerHeldBy.gameplayCamera.transform.forward, 1.5f, 1084754248, QueryTriggerInteraction.Collide);
+                RaycastHit[] raycastHits = Physics.SphereCastAll(playerHeldBy.gameplayCamera.transform.position + playerHeldBy.gameplayCamera.transform.right * -0.35f, 1.5f, playerHeldBy.gameplayCamera.transform.forward, 1.5f, GarriDorBehaviour.KILL_MASK, QueryTriggerInteraction.Collide);
                 PlayerControllerB playerToHit = null;
                 EnemyAI enemyToHit = null;
                 foreach (RaycastHit hit in raycastHits)

@@ -32,8 +32,7 @@ namespace LCGarriDor.Items
         {
             // Distance from the fall start to the landing point. A zero distance would divide by
             // zero in the rate terms below.
-            var a = startFallingPosition - targetFloorPosition;
-            var magnitude = a.magnitude;
+            var magnitude = (startFallingPosition - targetFloorPosition).magnitude;
             
             transform.rotation = Quaternion.Lerp(transform.rotation,
                 Quaternion.Euler(itemProperties.restingRotation.x, transform.eulerAngles.y, itemProperties.restingRotation.z),

@@ -37,23 +37,16 @@ public class KkBehaviour : GrabbableObject
 
   public override void FallWithCurve()
   {
-    Vector3 vector3_1 = this.startFallingPosition - this.targetFloorPosition;
-    float magnitude = vector3_1.magnitude;
-    Transform transform1 = this.transform;
+    float magnitude = (this.startFallingPosition - this.targetFloorPosition).magnitude;
     // The rotation step is divided by the throw distance, so a long throw turns more slowly; a
     // zero distance would divide by zero.
-    transform1.rotation = Quaternion.Lerp(transform1.rotation, Quaternion.Euler(this.itemProperties.restingRotation.x, transform1.eulerAngles.y, this.itemProperties.restingRotation.z), 14f * Time.deltaTime / magnitude);
-    Transform transform2 = this.transform;
-    Vector3 vector3_2 = Vector3.Lerp(this.startFallingPosition, this.targetFloorPosition, this.fallCurve.Evaluate(this.fallTime));
-    vector3_1 = this.startFallingPosition;
-    Vector3 vector3_3 = this.targetFloorPosition;
-    double num = (double) Vector3.Distance(vector3_1, vector3_3);
+    this.transform.rotation = Quaternion.Lerp(this.transform.rotation, Quaternion.Euler(this.itemProperties.restingRotation.x, this.transform.eulerAngles.y, this.itemProperties.restingRotation.z), 14f * Time.deltaTime / magnitude);
+    Vector3 horizontalPosition = Vector3.Lerp(this.startFallingPosition, this.targetFloorPosition, this.fallCurve.Evaluate(this.fallTime));
     // Throws longer than 5 units use the no-bounce curve; shorter ones bounce.
-    AnimationCurve verticalCurve = num > 5.0 ? this.verticalFallCurveNoBounce : this.verticalFallCurve;
-    double time = (double) this.fallTime;
+    AnimationCurve verticalCurve = Vector3.Distance(this.startFallingPosition, this.targetFloorPosition) > 5f ? this.verticalFallCurveNoBounce : this.verticalFallCurve;
     // Horizontal position comes from fallCurve while height comes from the vertical curve, so arc
     // shape and forward speed are tuned separately.
-    transform2.localPosition = Vector3.Lerp(new Vector3(vector3_2.x, this.startFallingPosition.y, vector3_2.z), new Vector3(vector3_2.x, this.targetFloorPosition.y, vector3_2.z), verticalCurve.Evaluate((float) time));
+    this.transform.localPosition = Vector3.Lerp(new Vector3(horizontalPosition.x, this.startFallingPosition.y, horizontalPosition.z), new Vector3(horizontalPosition.x, this.targetFloorPosition.y, horizontalPosition.z), verticalCurve.Evaluate(this.fallTime));
     // Time advances inversely to distance, so every throw takes about the same number of units per
     // second: a 12-unit throw reaches fallTime 1 in about one second, a 6-unit throw in about half
     // a second.
@@ -99,10 +92,10 @@ public class KkBehaviour : GrabbableObject
     Vector3 point2 = Physics.Raycast(ray, out hitInfo, 30f, 268437761, QueryTriggerInteraction.Ignore) ? hitInfo.point + Vector3.up * 0.05f : ray.GetPoint(30f);
     return point2;
   }
-            [global::Unity.Netcode.ServerRpc]
+            [ServerRpc]
             private void ExplodeServerRpc(bool destroy)
             {
-                global::Unity.Netcode.NetworkManager networkManager = base.NetworkManager;
+                NetworkManager networkManager = base.NetworkManager;
                 if ((object)networkManager != null && networkManager.IsListening)
                 {
                     // Client side: only the owner may send; the destroy flag is serialised before
@@ -111,11 +104,11 @@ public class KkBehaviour : GrabbableObject
                     {
                         if (OwnerClientId != networkManager.LocalClientId)
                         {
-                            if (networkManager.LogLevel <= global::Unity.Netcode.LogLevel.Normal)
+                            if (networkManager.LogLevel <= LogLevel.Normal)
                                 Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
                             return;
                         }
-                        global::Unity.Netcode.ServerRpcParams serverRpcParams = default(global::Unity.Netcode.ServerRpcParams);
+                        ServerRpcParams serverRpcParams = default(ServerRpcParams);
                         FastBufferWriter bufferWriter = __beginSendServerRpc(1354726086u, serverRpcParams, RpcDelivery.Reliable);
                         bufferWriter.WriteValueSafe(in destroy);
                         __endSendServerRpc(ref bufferWriter, 1354726086u, serverRpcParams, RpcDelivery.Reliable);
@@ -129,15 +122,15 @@ public class KkBehaviour : GrabbableObject
                 }
             }
 
-            [global::Unity.Netcode.ClientRpc]
+            [ClientRpc]
             private void ExplodeClientRpc(bool destroy)
             {
-                global::Unity.Netcode.NetworkManager networkManager = base.NetworkManager;
+                NetworkManager networkManager = base.NetworkManager;
                 if ((object)networkManager != null && networkManager.IsListening)
                 {
                     if (__rpc_exec_stage != __RpcExecStage.Execute && (networkManager.IsServer || networkManager.IsHost))
                     {
-                        global::Unity.Netcode.ClientRpcParams clientRpcParams = default(global::Unity.Netcode.ClientRpcParams);
+                        ClientRpcParams clientRpcParams = default(ClientRpcParams);
                         FastBufferWriter bufferWriter = __beginSendClientRpc(2041348253u, clientRpcParams, RpcDelivery.Reliable);
                         bufferWriter.WriteValueSafe(in destroy);
                         __endSendClientRpc(ref bufferWriter, 2041348253u, clientRpcParams, RpcDelivery.Reliable);
@@ -167,17 +160,17 @@ public class KkBehaviour : GrabbableObject
             __registerRpc(2041348253u, __rpc_handler_2041348253, "ExplodeClientRpc");
             base.__initializeRpcs();
         }
-        private static void __rpc_handler_1354726086(global::Unity.Netcode.NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        private static void __rpc_handler_1354726086(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
         {
-            global::Unity.Netcode.NetworkManager networkManager = target.NetworkManager;
+            NetworkManager networkManager = target.NetworkManager;
             if ((object)networkManager != null && networkManager.IsListening)
             {
                 // Rejects calls from anyone but the owner, matching the default ownership rule for
                 // ServerRpc.
                 if (rpcParams.Server.Receive.SenderClientId != target.OwnerClientId)
                 {
-                    if (networkManager.LogLevel <= global::Unity.Netcode.LogLevel.Normal)
-                        Debug.LogError((object)"Only the owner can invoke a ServerRpc that requires ownership!");
+                    if (networkManager.LogLevel <= LogLevel.Normal)
+                        Debug.LogError("Only the owner can invoke a ServerRpc that requires ownership!");
                 }
                 else
                 {
@@ -189,9 +182,9 @@ public class KkBehaviour : GrabbableObject
             }
         }
 
-        private static void __rpc_handler_2041348253(global::Unity.Netcode.NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        private static void __rpc_handler_2041348253(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
         {
-            global::Unity.Netcode.NetworkManager networkManager = target.NetworkManager;
+            NetworkManager networkManager = target.NetworkManager;
             if ((object)networkManager != null && networkManager.IsListening)
             {
                 reader.ReadValueSafe(out bool destroy);

@@ -39,7 +39,7 @@ public class LieDetectorBehaviour : GrabbableObject
     this.UpdatePlayerVoiceStatus();
     // Fires once speech has been silent for more than 0.5 s, nothing is playing, this silence has
     // not already triggered and the item is held.
-    if ((double) Time.time - (double) this.lastPlayerSpeak <= 0.5 || this.isPlaying || this.hasActivated || !this.heldByPlayerOnServer)
+    if (Time.time - this.lastPlayerSpeak <= 0.5 || this.isPlaying || this.hasActivated || !this.heldByPlayerOnServer)
       return;
     this.DetectLieServerRpc();
     // Set at once so the same silence does not send an RPC every frame; new speech clears it.
@@ -49,16 +49,16 @@ public class LieDetectorBehaviour : GrabbableObject
   private bool CanLocalPlayerActivateItem()
   {
     PlayerControllerB local = GameNetworkManager.Instance.localPlayerController;
-    if ((UnityEngine.Object) local == (UnityEngine.Object) null || local.isPlayerDead)
+    if (local == null || local.isPlayerDead)
       return false;
     // Checks are ordered from cheapest to costliest: holder, then distance, then the line-of-sight
     // test.
-    return this.playerHeldBy == local || (double) Vector3.Distance(local.transform.position, this.transform.position) < 6.0 || local.HasLineOfSightToPosition(this.transform.position, 360f, 15, -1f, -1);
+    return this.playerHeldBy == local || Vector3.Distance(local.transform.position, this.transform.position) < 6.0 || local.HasLineOfSightToPosition(this.transform.position, 360f, 15, -1f, -1);
   }
 
   private void UpdatePlayerVoiceStatus()
   {
-    if (!((UnityEngine.Object) GameNetworkManager.Instance != (UnityEngine.Object) null && !((UnityEngine.Object) GameNetworkManager.Instance.localPlayerController == (UnityEngine.Object) null) && !GameNetworkManager.Instance.localPlayerController.isPlayerDead) || (UnityEngine.Object) StartOfRound.Instance.voiceChatModule == (UnityEngine.Object) null)
+    if (!(GameNetworkManager.Instance != null && GameNetworkManager.Instance.localPlayerController != null && !GameNetworkManager.Instance.localPlayerController.isPlayerDead) || StartOfRound.Instance.voiceChatModule == null)
       return;
     DissonanceComms instance = StartOfRound.Instance.voiceChatModule;
     // A muted or disabled voice module never counts as speaking, so it never arms detection.
@@ -99,15 +99,15 @@ public class LieDetectorBehaviour : GrabbableObject
             /// <summary>
             /// Any client near the item may ask, so ownership is not required.
             /// </summary>
-            [global::Unity.Netcode.ServerRpc(RequireOwnership = false)]
+            [ServerRpc(RequireOwnership = false)]
             private void DetectLieServerRpc()
             {
-                global::Unity.Netcode.NetworkManager networkManager = base.NetworkManager;
+                NetworkManager networkManager = base.NetworkManager;
                 if ((object)networkManager != null && networkManager.IsListening)
                 {
                     if (__rpc_exec_stage != __RpcExecStage.Execute && (networkManager.IsClient || networkManager.IsHost))
                     {
-                        global::Unity.Netcode.ServerRpcParams serverRpcParams = default(global::Unity.Netcode.ServerRpcParams);
+                        ServerRpcParams serverRpcParams = default(ServerRpcParams);
                         FastBufferWriter bufferWriter = __beginSendServerRpc(3354180293u, serverRpcParams, RpcDelivery.Reliable);
                         __endSendServerRpc(ref bufferWriter, 3354180293u, serverRpcParams, RpcDelivery.Reliable);
                     }
@@ -116,25 +116,25 @@ public class LieDetectorBehaviour : GrabbableObject
                         __rpc_exec_stage = __RpcExecStage.Send;
                         // The server ignores requests within 1.5 s of the last result, so several
                         // nearby clients calling for the same silence produce one result.
-                        if ((double)Time.time - (double)lastDetect < 1.5)
+                        if (Time.time - lastDetect < 1.5)
                             return;
                         lastDetect = Time.time;
                         // The result is chosen only on the server so every client shows the same
                         // answer.
-                        DetectLieClientRpc((double)Random.value < 0.5);
+                        DetectLieClientRpc(Random.value < 0.5);
                     }
                 }
             }
 
-            [global::Unity.Netcode.ClientRpc]
+            [ClientRpc]
             private void DetectLieClientRpc(bool lie)
             {
-                global::Unity.Netcode.NetworkManager networkManager = base.NetworkManager;
+                NetworkManager networkManager = base.NetworkManager;
                 if ((object)networkManager != null && networkManager.IsListening)
                 {
                     if (__rpc_exec_stage != __RpcExecStage.Execute && (networkManager.IsServer || networkManager.IsHost))
                     {
-                        ClientRpcParams clientRpcParams = default(global::Unity.Netcode.ClientRpcParams);
+                        ClientRpcParams clientRpcParams = default(ClientRpcParams);
                         FastBufferWriter bufferWriter = __beginSendClientRpc(1608259601u, clientRpcParams, RpcDelivery.Reliable);
                         bufferWriter.WriteValueSafe(in lie);
                         __endSendClientRpc(ref bufferWriter, 1608259601u, clientRpcParams, RpcDelivery.Reliable);
@@ -154,9 +154,9 @@ public class LieDetectorBehaviour : GrabbableObject
             __registerRpc(1608259601u, __rpc_handler_1608259601, "DetectLieClientRpc");
             base.__initializeRpcs();
         }
-        private static void __rpc_handler_3354180293(global::Unity.Netcode.NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        private static void __rpc_handler_3354180293(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
         {
-            global::Unity.Netcode.NetworkManager networkManager = target.NetworkManager;
+            NetworkManager networkManager = target.NetworkManager;
             if ((object)networkManager != null && networkManager.IsListening)
             {
                 target.__rpc_exec_stage = __RpcExecStage.Execute;
@@ -165,9 +165,9 @@ public class LieDetectorBehaviour : GrabbableObject
             }
         }
 
-        private static void __rpc_handler_1608259601(global::Unity.Netcode.NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        private static void __rpc_handler_1608259601(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
         {
-            global::Unity.Netcode.NetworkManager networkManager = target.NetworkManager;
+            NetworkManager networkManager = target.NetworkManager;
             if ((object)networkManager != null && networkManager.IsListening)
             {
                 reader.ReadValueSafe(out bool lie);

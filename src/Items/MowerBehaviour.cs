@@ -175,7 +175,7 @@ public class MowerBehaviour : PhysicsProp
         while (Time.time - startTime < 0.25f)
         {
             // Fade progress from 0 to 1 over 0.25 s: engine volume 1 to 0, stop clip 0.5 to 1.
-            var delta = (float)((Time.time - startTime) / 0.25f);
+            var delta = (Time.time - startTime) / 0.25f;
 
             itemAudio.volume = Mathf.Lerp(1f, 0f, delta);
             stopAudio.volume = Mathf.Lerp(0.5f, 1f, delta);

@@ -34,7 +34,7 @@ public class OysterBehaviour : PhysicsProp
         base.ItemActivate(used, buttonDown);
 
         // Only the owner triggers eating, and only on button press, not release.
-        if (!deactivated && buttonDown != false && StartOfRound.Instance != null && IsOwner)
+        if (!deactivated && buttonDown && StartOfRound.Instance != null && IsOwner)
             UseItemServerRpc();
     }
 

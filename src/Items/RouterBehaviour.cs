@@ -27,7 +27,7 @@ namespace LCGarriDor.Items
 
         private float GetLagFactor()
         {
-            return Mathf.Clamp((float)(4.0 - ((double)Time.time - (double)heldTime) / 20.0), 0.5f, 4f);
+            return Mathf.Clamp(4f - (Time.time - heldTime) / 20f, 0.5f, 4f);
         }
 
         private void ChangeNextLagInterval()

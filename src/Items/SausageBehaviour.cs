@@ -22,7 +22,7 @@ namespace LCGarriDor.Items
         public override void ItemActivate(bool used, bool buttonDown = true)
         {
             base.ItemActivate(used, buttonDown);
-            if (!deactivated && buttonDown == true && !(StartOfRound.Instance == null) && IsOwner)
+            if (!deactivated && buttonDown && StartOfRound.Instance != null && IsOwner)
             {
                 UseItemServerRpc();
             }

@@ -38,7 +38,7 @@ namespace LCGarriDor.Patchers
             if (__instance.hasExploded || (__instance.chanceToExplode < 100 && !___explodeOnThrow))
                 return;
 
-            if (__instance.spawnDamagingShockwave == true)
+            if (__instance.spawnDamagingShockwave)
                 boomPositions[Time.time] = __instance.transform.position;
 
         }

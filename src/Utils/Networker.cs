@@ -682,11 +682,10 @@ public class Networker : NetworkBehaviour
 
         if (__rpc_exec_stage != __RpcExecStage.Execute || (!networkManager.IsClient && !networkManager.IsHost)) return;
         __rpc_exec_stage = __RpcExecStage.None;
-        SoundboardOnMapComponent[] array = FindObjectsOfType<SoundboardOnMapComponent>();
-        foreach (SoundboardOnMapComponent t in array)
+        foreach (SoundboardOnMapComponent soundboardComponent in FindObjectsOfType<SoundboardOnMapComponent>())
         {
-            if (!t.enabled) continue;
-            t.QueueSoundboardOnClient(soundboard, pos);
+            if (!soundboardComponent.enabled) continue;
+            soundboardComponent.QueueSoundboardOnClient(soundboard, pos);
         }
     }
 
