@@ -106,7 +106,7 @@ internal static class Assets
     public static Item ChapeauItem;
     public static AudioClip LetsGoOnmyouji;
     
-    public static GameObject HatComponent;
+    public static GameObject HatPrefab;
 
     public static Item BourseItem;
 
@@ -448,7 +448,7 @@ internal static class Assets
         chapeau.itemProperties = ChapeauItem;
         // Taken from the heavy bundle, like the screen clips and the soundboard.
         LetsGoOnmyouji = heavyBundle.LoadAsset<AudioClip>("Assets/Chapeau/Let's go, onmyouji.mp3");
-        HatComponent = planBundle.LoadAsset<GameObject>("Assets/Chapeau/Chapeau.prefab");
+        HatPrefab = planBundle.LoadAsset<GameObject>("Assets/Chapeau/Chapeau.prefab");
         
         BourseItem = planBundle.LoadAsset<Item>("Assets/Bourse/Bourse.asset");
         var bourse = BourseItem.spawnPrefab.AddComponent<BourseBehaviour>();

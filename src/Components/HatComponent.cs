@@ -70,7 +70,7 @@ namespace LCGarriDor.Components
         public void Enable()
         {
             enabled = true;
-            hat = Instantiate(Assets.HatComponent, transform.position, Quaternion.identity, GetPlayerHeadTransform(player));
+            hat = Instantiate(Assets.HatPrefab, transform.position, Quaternion.identity, GetPlayerHeadTransform(player));
             if (player.IsOwner) {
                 // The owner's own hat is hidden so it does not block their first-person view.
                 hat.GetComponent<MeshRenderer>().enabled = false;
