@@ -5,7 +5,6 @@ using LCTarrotCard.Cards;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Unity.Netcode;
 using UnityEngine;
 
 namespace LCGarriDor.TarotCard
@@ -31,23 +30,8 @@ namespace LCGarriDor.TarotCard
 
         public override string ExecuteEffect(PlayerControllerB playerWhoDrew)
         {
-            // Parented to the transform the item helper picks for this player, so the item lands
-            // in the same space the player stands in.
-            GameObject item = UnityEngine.Object.Instantiate<GameObject>(Assets.OysterItem.spawnPrefab, playerWhoDrew.transform.position, Quaternion.identity, Miscs.GetParentTransformForItem(playerWhoDrew));
-            GrabbableObject component = item.GetComponent<GrabbableObject>();
-            component.transform.rotation = Quaternion.Euler(component.itemProperties.restingRotation);
-            // Zero fall time makes FallToGround restart the drop from the spawn point.
-            component.fallTime = 0;
             // Unity's integer Range excludes the upper bound, so the value is 20 to 59.
-            int randomScrap = UnityEngine.Random.Range(20, 60);
-            component.scrapValue = randomScrap;
-            // Spawn must run before the client RPC, or clients receive a reference to a network
-            // object they do not have yet.
-            item.GetComponent<NetworkObject>().Spawn();
-            component.FallToGround(false, true, default(Vector3));
-            // Clients do not get scrapValue from Spawn, so the value and position are sent again
-            // here.
-            Networker.Instance.FinishItemSpawningClientRpc(component.GetComponent<NetworkObject>(), randomScrap, playerWhoDrew.transform.position);
+            Miscs.SpawnItemAtPlayer(Assets.OysterItem, UnityEngine.Random.Range(20, 60), playerWhoDrew);
             return "J'ai eu : "+GetCardName();
         }
 

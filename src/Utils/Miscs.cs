@@ -1,5 +1,6 @@
 using GameNetcodeStuff;
 using JetBrains.Annotations;
+using Unity.Netcode;
 using UnityEngine;
 using LCTarrotCard.Util;
 using System.Linq;
@@ -35,6 +36,27 @@ public static class Miscs
     /// <summary>
     /// May return a slot no one controls or a dead player; filter with CheckPlayer if needed.
     /// </summary>
+    /// <summary>
+    /// Spawns the item at the player with the given value, dropping from where the player stands.
+    /// </summary>
+    public static void SpawnItemAtPlayer(Item item, int scrapValue, PlayerControllerB player)
+    {
+        // Parented to the transform GetParentTransformForItem picks for this player, so the item
+        // lands in the same space the player stands in.
+        GameObject spawned = Object.Instantiate(item.spawnPrefab, player.transform.position, Quaternion.identity, GetParentTransformForItem(player));
+        GrabbableObject grabbable = spawned.GetComponent<GrabbableObject>();
+        grabbable.transform.rotation = Quaternion.Euler(grabbable.itemProperties.restingRotation);
+        // Zero fall time makes FallToGround restart the drop from the spawn point.
+        grabbable.fallTime = 0;
+        grabbable.scrapValue = scrapValue;
+        // Spawn must run before the client RPC, or clients receive a reference to a network
+        // object they do not have yet.
+        spawned.GetComponent<NetworkObject>().Spawn();
+        grabbable.FallToGround(false, true, default(Vector3));
+        // Clients do not get scrapValue from Spawn, so the value and position are sent again here.
+        Networker.Instance.FinishItemSpawningClientRpc(spawned.GetComponent<NetworkObject>(), scrapValue, player.transform.position);
+    }
+
     public static PlayerControllerB GetRandomPlayer()
         => StartOfRound.Instance.allPlayerScripts[Random.Range(0, StartOfRound.Instance.allPlayerScripts.Length)];
 
