@@ -43,7 +43,7 @@ public class KkBehaviour : GrabbableObject
     this.transform.rotation = Quaternion.Lerp(this.transform.rotation, Quaternion.Euler(this.itemProperties.restingRotation.x, this.transform.eulerAngles.y, this.itemProperties.restingRotation.z), 14f * Time.deltaTime / magnitude);
     Vector3 horizontalPosition = Vector3.Lerp(this.startFallingPosition, this.targetFloorPosition, this.fallCurve.Evaluate(this.fallTime));
     // Throws longer than 5 units use the no-bounce curve; shorter ones bounce.
-    AnimationCurve verticalCurve = Vector3.Distance(this.startFallingPosition, this.targetFloorPosition) > 5f ? this.verticalFallCurveNoBounce : this.verticalFallCurve;
+    AnimationCurve verticalCurve = magnitude > 5f ? this.verticalFallCurveNoBounce : this.verticalFallCurve;
     // Horizontal position comes from fallCurve while height comes from the vertical curve, so arc
     // shape and forward speed are tuned separately.
     this.transform.localPosition = Vector3.Lerp(new Vector3(horizontalPosition.x, this.startFallingPosition.y, horizontalPosition.z), new Vector3(horizontalPosition.x, this.targetFloorPosition.y, horizontalPosition.z), verticalCurve.Evaluate(this.fallTime));
